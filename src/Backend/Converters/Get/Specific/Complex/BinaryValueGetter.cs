@@ -1,0 +1,58 @@
+using System.Data;
+using System.Data.SqlTypes;
+using SqlServerDriver.Backend.Exceptions;
+using SqlServerDriver.Backend.Sql.SqlReader;
+using Microsoft.Data.SqlClient;
+
+namespace SqlServerDriver.Backend.Converters.Get;
+
+internal class BinaryValueGetter : ISpecificValueGetter
+{
+    public IEnumerable<SqlDbType> From => new[]
+    {
+        SqlDbType.Binary, 
+        SqlDbType.VarBinary, 
+        SqlDbType.Image, 
+        SqlDbType.Timestamp
+    };
+
+    public object? GetValue(int index, IValueReader reader)
+    {
+        var value = reader.GetSqlValue(index);
+        return value is null or DBNull ? null : Get(value);
+    }
+
+    public object? GetValue(SqlParameter sqlParameter)
+    {
+        var value = sqlParameter.SqlValue;
+        return value is null or DBNull ? null : Get(sqlParameter.SqlValue);
+    }
+    
+    public bool TryGet(object value, out object? result)
+    {
+        switch (value)
+        {
+            //As we've consumed value properly we can leave
+            case SqlBinary sqlBinary:
+                result = sqlBinary.IsNull ? null : sqlBinary.Value;
+                return true;
+            case byte[] byteArray:
+                result =  byteArray;
+                return true;
+            default:
+                //checking reached till that stage means that we return default null value
+                result = null;
+                return false;
+        }
+    }
+
+    private object? Get(object value)
+    {
+        if (TryGet(value, out var result))
+        {
+            return result;
+        }
+
+        throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(SqlBinary), typeof(byte[]));
+    }
+}

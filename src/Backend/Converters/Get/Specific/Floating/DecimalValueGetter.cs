@@ -1,0 +1,58 @@
+using System.Data;
+using System.Data.SqlTypes;
+using SqlServerDriver.Backend.Exceptions;
+using SqlServerDriver.Backend.Sql.SqlReader;
+using Microsoft.Data.SqlClient;
+
+namespace SqlServerDriver.Backend.Converters.Get;
+
+internal class DecimalValueGetter : ISpecificValueGetter
+{
+    public IEnumerable<SqlDbType> From => new[] {SqlDbType.Decimal, SqlDbType.Money, SqlDbType.SmallMoney};
+
+    public object? GetValue(int index, IValueReader reader)
+    {
+        var value = reader.GetSqlValue(index);
+        return value is null or DBNull ? null : Get(value);
+    }
+
+    public object? GetValue(SqlParameter sqlParameter)
+    {
+        var value = sqlParameter.SqlValue;
+        return value is null or DBNull ? null : Get(sqlParameter.SqlValue);
+    }
+
+    public bool TryGet(object value, out object? result)
+    {
+        switch (value)
+        {
+            //As we've consumed value properly we can leave
+            case SqlDecimal sqlDecimal:
+                result = sqlDecimal.IsNull ? null : sqlDecimal;
+                return true;
+            //sqlMoneyValue wont be used as decimal 
+            // value type allows us simply transform it
+            //through decimal typing
+            case SqlMoney sqlMoneyValue:
+                result = sqlMoneyValue.IsNull ? null : (SqlDecimal) sqlMoneyValue;
+                return true;
+            case decimal decimalValue:
+                result = decimalValue;
+                return true;
+            default:
+                //checking reached till that stage means that we return default null value
+                result = null;
+                return false;
+        }
+    }
+
+    private object? Get(object value)
+    {
+        if (TryGet(value, out var result))
+        {
+            return result;
+        }
+
+        throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(decimal), typeof(SqlDecimal), typeof(SqlMoney));
+    }
+}

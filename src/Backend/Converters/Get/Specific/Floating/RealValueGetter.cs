@@ -1,0 +1,52 @@
+using System.Data;
+using System.Data.SqlTypes;
+using SqlServerDriver.Backend.Exceptions;
+using SqlServerDriver.Backend.Sql.SqlReader;
+using Microsoft.Data.SqlClient;
+
+namespace SqlServerDriver.Backend.Converters.Get;
+
+internal class RealValueGetter : ISpecificValueGetter
+{
+    public IEnumerable<SqlDbType> From => new[] {SqlDbType.Real};
+
+    public object? GetValue(int index, IValueReader reader)
+    {
+        var value = reader.GetSqlValue(index);
+        return value is null or DBNull ? null : Get(value);
+    }
+
+    public object? GetValue(SqlParameter sqlParameter)
+    {
+        var value = sqlParameter.SqlValue;
+        return value is null or DBNull ? null : Get(sqlParameter.SqlValue);
+    }
+
+    public bool TryGet(object value, out object? result)
+    {
+        switch (value)
+        {
+            //As we've consumed value properly we can leave
+            case SqlSingle sqlSingle:
+                result = sqlSingle.IsNull ? null : sqlSingle.Value;
+                return true;
+            case float floatValue:
+                result = floatValue;
+                return true;
+            default:
+                //checking reached till that stage means that we return default null value
+                result = null;
+                return false;
+        }
+    }
+
+    private object? Get(object value)
+    {
+        if (TryGet(value, out var result))
+        {
+            return (float?) result;
+        }
+
+        throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(float), typeof(SqlSingle));
+    }
+}

@@ -1,0 +1,34 @@
+using JdbcDriver.Backend.Contracts.Enums;
+using JdbcDriver.Backend.Contracts.Models;
+using SqlServerDriver.Backend.Jdbc;
+
+namespace SqlServerDriver.Backend.Sql.Queries;
+
+internal class ExportedKeysQuery : ForeignKeysQuery
+{
+    public ExportedKeysQuery(SqlServerConnection connection)
+        : base(connection, 2)
+    {
+        Statement.GetParameter(3).SetValue((string) null, Types.VARCHAR);
+        Statement.GetParameter(4).SetValue((string) null, Types.VARCHAR);
+        Statement.GetParameter(5).SetValue((string) null, Types.VARCHAR);
+    }
+
+    public ExportedKeysQuery WithParentTableName(string parentTableName)
+    {
+        Statement.GetParameter(0).SetValue(parentTableName, Types.VARCHAR);
+        return this;
+    }
+
+    public ExportedKeysQuery WithParentSchemaName(string parentSchemaName)
+    {
+        Statement.GetParameter(1).SetValue(parentSchemaName, Types.VARCHAR);
+        return this;
+    }
+
+    public ExportedKeysQuery WithParentCatalogName(string parentCatalogName)
+    {
+        Statement.GetParameter(2).SetValue(parentCatalogName, Types.VARCHAR);
+        return this;
+    }
+}

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using JdbcDriver.Backend.Contracts.Enums;
+using JdbcDriver.Backend.Contracts.Models;
+using SqlServerDriver.Backend.Jdbc;
+using SqlServerDriver.Backend.Jdbc.ResultSets.Row.Columns.Filters;
+using SqlServerDriver.Backend.Utils;
+
+namespace SqlServerDriver.Backend.Sql.Queries;
+
+internal class ProcedureColumnsQuery : PreparedQuery
+{
+    private static readonly RdParsedStatement QueryForKatmaiOrNewer = new RdParsedStatement(
+        "EXEC sp_sproc_columns_100 ?, ?, ?, ?, ?",
+        new List<int> {26, 29, 32, 35, 38},
+        new RdFullyQualifiedName("sp_sproc_columns_100")
+    );
+
+    private static readonly RdParsedStatement QueryForOldVersions = new RdParsedStatement(
+        "EXEC sp_sproc_columns ?, ?, ?, ?, ?",
+        new List<int> {22, 25, 28, 31, 34},
+        new RdFullyQualifiedName("sp_sproc_columns")
+    );
+
+    public override string[] ColumnNames { get; } =
+    {
+        "PROCEDURE_CAT",
+        "PROCEDURE_SCHEM",
+        "PROCEDURE_NAME",
+        "COLUMN_NAME",
+        "COLUMN_TYPE",
+        "DATA_TYPE",
+        "TYPE_NAME",
+        "PRECISION",
+        "LENGTH",
+        "SCALE",
+        "RADIX",
+        "NULLABLE",
+        "REMARKS",
+        "COLUMN_DEF",
+        "SQL_DATA_TYPE",
+        "SQL_DATETIME_SUB",
+        "CHAR_OCTET_LENGTH",
+        "ORDINAL_POSITION",
+        "IS_NULLABLE"
+    };
+
+    public override (int, IColumnValueFilter)[] Filters { get; } =
+    {
+        (6, DataTypeColumnValueFilter.Instance)
+    };
+
+    public ProcedureColumnsQuery(SqlServerConnection connection)
+        : base(connection, GetQuery(connection), ChangeCatalog(2))
+    {
+    }
+
+    public ProcedureColumnsQuery WithProcedureNamePattern(string functionNamePattern)
+    {
+        Statement.GetParameter(0)
+            .SetValue(SqlStringUtils.Escape(functionNamePattern), Types.VARCHAR);
+        return this;
+    }
+
+    public ProcedureColumnsQuery WithSchemaPattern(string schemaPattern)
+    {
+        Statement.GetParameter(1)
+            .SetValue(SqlStringUtils.Escape(schemaPattern), Types.VARCHAR);
+        return this;
+    }
+
+    public ProcedureColumnsQuery WithCatalog(string catalog)
+    {
+        Statement.GetParameter(2).SetValue(catalog, Types.VARCHAR);
+        return this;
+    }
+
+    public ProcedureColumnsQuery WithColumnNamePattern(string columnNamePattern)
+    {
+        Statement.GetParameter(3)
+            .SetValue(SqlStringUtils.Escape(columnNamePattern), Types.VARCHAR);
+        return this;
+    }
+
+    public ProcedureColumnsQuery WithOdbcVersion(string version)
+    {
+        Statement.GetParameter(4).SetValue(version, Types.VARCHAR);
+        return this;
+    }
+
+    private static RdParsedStatement GetQuery(SqlServerConnection connection)
+    {
+        if (!connection.ServerVersion.IsKatmaiOrNewer())
+        {
+            return QueryForOldVersions;
+        }
+
+        return QueryForKatmaiOrNewer;
+    }
+}

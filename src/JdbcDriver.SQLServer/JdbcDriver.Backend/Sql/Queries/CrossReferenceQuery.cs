@@ -1,0 +1,47 @@
+using SqlServerDriver.Backend.Jdbc;
+
+namespace SqlServerDriver.Backend.Sql.Queries
+{
+  internal class CrossReferenceQuery : ForeignKeysQuery
+  {
+    public CrossReferenceQuery(SqlServerConnection connection) : base(connection, ForeignKeysType.Cross)
+    {
+    }
+
+    public CrossReferenceQuery WithParentTableName(string parentTableName)
+    {
+      Statement.GetParameter(0).SetValue(parentTableName, 12);
+      return this;
+    }
+
+    public CrossReferenceQuery WithParentSchemaName(string parentSchemaName)
+    {
+      Statement.GetParameter(1).SetValue(parentSchemaName, 12);
+      return this;
+    }
+
+    public CrossReferenceQuery WithParentCatalogName(string parentCatalogName)
+    {
+      Statement.GetParameter(2).SetValue(parentCatalogName, 12);
+      return this;
+    }
+
+    public CrossReferenceQuery WithForeignTableName(string foreignTableName)
+    {
+      Statement.GetParameter(3).SetValue(foreignTableName, 12);
+      return this;
+    }
+
+    public CrossReferenceQuery WithForeignSchemaName(string foreignSchemaName)
+    {
+      Statement.GetParameter(4).SetValue(foreignSchemaName, 12);
+      return this;
+    }
+
+    public CrossReferenceQuery WithForeignCatalogName(string foreignCatalogName)
+    {
+      Statement.GetParameter(5).SetValue(foreignCatalogName, 12);
+      return this;
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using System.Data;
+using System.Data.Common;
+
+namespace SqlServerDriver.Backend.Sql.Types
+{
+  class NText : SqlServerType
+  {
+    public NText() : base("ntext", SqlDbType.NText, false, false)
+    {
+    }
+
+    public override int? GetPrecision(DbColumn metadata) => metadata.ColumnSize;
+    public override int? GetScale(DbColumn metadata) => 0;
+    public override int? GetDisplaySize(DbColumn metadata) => metadata.ColumnSize;
+  }
+}

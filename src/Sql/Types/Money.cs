@@ -1,0 +1,16 @@
+using System.Data;
+using System.Data.Common;
+
+namespace SqlServerDriver.Backend.Sql.Types
+{
+  class Money : SqlServerType
+  {
+    public Money() : base("money", SqlDbType.Money, true, true)
+    {
+    }
+
+    public override int? GetPrecision(DbColumn metadata) => metadata.NumericPrecision;
+    public override int? GetScale(DbColumn metadata) => 4;
+    public override int? GetDisplaySize(DbColumn metadata) => metadata.NumericPrecision + 2;
+  }
+}

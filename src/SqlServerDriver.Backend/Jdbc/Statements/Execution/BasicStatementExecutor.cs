@@ -1,0 +1,29 @@
+using SqlServerDriver.Backend.Factories.Interfaces;
+using SqlServerDriver.Backend.Jdbc.Statements.Execution.Interfaces;
+using SqlServerDriver.Backend.Jdbc.Statements.Queries;
+using SqlServerDriver.Backend.Jdbc.Statements.Readers;
+using SqlServerDriver.Backend.Sql.Cursors.NotDeclared;
+using SqlServerDriver.Backend.Sql.Cursors.NotDeclared.Cached;
+
+namespace SqlServerDriver.Backend.Jdbc.Statements.Execution;
+
+internal class BasicStatementExecutor : StatementExecutor,
+    IStatementExecutor<StatementQuery>
+{
+    public BasicStatementExecutor(ServerNotDeclaredCursor.Factory serverNotDeclaredCursorFactory,
+        ClientNotDeclaredCursor.Factory clientNotDeclaredCursorFactory,
+        CachedNotDeclaredCursor.Factory cachedNotDeclaredCursorFactory,
+        IStatementExecutionResultReaderFactory resultReaderFactory) :
+        base(serverNotDeclaredCursorFactory, clientNotDeclaredCursorFactory, cachedNotDeclaredCursorFactory,
+            resultReaderFactory)
+    {
+    }
+
+    public StatementExecutionResultReader Execute(StatementQuery statementQuery)
+    {
+        var openCursor = GetCursor(statementQuery)
+            .Open(statementQuery);
+
+        return GetResultReader(statementQuery, openCursor);
+    }
+}

@@ -1,0 +1,44 @@
+using JdbcDriver.Backend.Contracts.Models;
+using SqlServerDriver.Backend.Jdbc;
+using SqlServerDriver.Backend.Utils;
+
+namespace SqlServerDriver.Backend.Sql.Queries;
+
+internal class TablePrivilegesQuery(SqlServerConnection connection) : PreparedQuery(connection, Query, PreparedQuery.ChangeCatalog(2))
+{
+    private static readonly RdParsedStatement Query = new (
+        "EXEC sp_table_privileges ?, ?, ?",
+        [25, 28, 31],
+        new RdFullyQualifiedName("sp_table_privileges"),
+        false
+    );
+
+    public override string[] ColumnNames { get; } =
+    [
+        "TABLE_CAT",
+        "TABLE_SCHEM",
+        "TABLE_NAME",
+        "GRANTOR",
+        "GRANTEE",
+        "PRIVILEGE",
+        "IS_GRANTABLE",
+    ];
+
+    public TablePrivilegesQuery WithTableNamePattern(string functionNamePattern)
+    {
+        Statement.GetParameter(0).SetValue(functionNamePattern.Escape(), 12);
+        return this;
+    }
+
+    public TablePrivilegesQuery WithSchemaPattern(string schemaPattern)
+    {
+        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), 12);
+        return this;
+    }
+
+    public TablePrivilegesQuery WithCatalog(string catalog)
+    {
+        Statement.GetParameter(2).SetValue(catalog, 12);
+        return this;
+    }
+}

@@ -1,0 +1,16 @@
+using System.Data;
+using System.Data.Common;
+
+namespace SqlServerDriver.Backend.Sql.Types
+{
+  class Char : SqlServerType
+  {
+    public Char() : base("char", SqlDbType.Char, false, true)
+    {
+    }
+
+    public override int? GetPrecision(DbColumn metadata) => metadata.ColumnSize;
+    public override int? GetScale(DbColumn metadata) => 0;
+    public override int? GetDisplaySize(DbColumn metadata) => metadata.ColumnSize;
+  }
+}

@@ -1,0 +1,62 @@
+using SqlServerDriver.Backend.Sql.Cursors.Open;
+using SqlServerDriver.Backend.Sql.SqlReader.Statements.Errors;
+using SqlServerDriver.Backend.Sql.SqlReader.Statements.InfoMessages;
+using SqlServerDriver.Backend.Sql.SqlReader.Statements.ResultSets;
+using SqlServerDriver.Backend.Sql.SqlReader.Statements;
+using SqlServerDriver.Backend.Sql.SqlReader.Statements.UpdateCounts;
+using SqlServerDriver.Backend.Exceptions.Utils;
+
+namespace SqlServerDriver.Backend.Jdbc.Statements.Readers;
+
+internal class BatchOperationResultReader : StatementExecutionResultReader
+{
+    private IExecutedStatement? _currentStatement;
+
+    public BatchOperationResultReader(OpenCursor cursor) : base(cursor)
+    {
+    }
+
+    public override OpenCursor GetCursor()
+    {
+        return CurrentCursor;
+    }
+
+    public override int GetUpdateCount()
+    {
+        return _currentStatement is IUpdateCount updateCount
+            ? updateCount.RowsAffected
+            : -1;
+    }
+
+    public override bool IsResultSet()
+    {
+        return _currentStatement is IResultSet;
+    }
+
+    private IExecutedStatement? NextResult()
+    {
+        return CurrentCursor.NextResult();
+    }
+
+    public override bool MoveNext()
+    {
+        do
+        {
+            _currentStatement = NextResult();
+            switch (_currentStatement)
+            {
+                case IErrorStatement errorStatement:
+                    throw errorStatement.Error;
+                case IInformationStatement informationStatement:
+                    InfoMessageReceived(informationStatement.Message);
+                    break;
+                case IUpdateCount:
+                    return true;
+                case IResultSet:
+                    throw ExpectedExceptionFactory.ResultSetReceived("Batch");
+            }
+        } while (_currentStatement is not null);
+
+        return false;
+    }
+}
