@@ -43,7 +43,7 @@ public class SqlConnectionEventListener : IDisposable
         {
             if (error.Class >= CMD_MIN_ERROR_CLASS)
             {
-                _onError?.Invoke(error.AsDbmsException());
+                _onError?.Invoke(SqlServerExceptionConverter.AsDbmsException(error));
             }
             else
             {

@@ -11,7 +11,7 @@ internal static class SqlStringUtils
     /// </summary>
     /// <param name="name">Sql id.</param>
     /// <returns>Escaped id.</returns>
-    public static string? Escape(string? name)
+    public static string? Escape(this string? name)
     {
         if (name == null)
         {
@@ -68,7 +68,7 @@ internal static class SqlStringUtils
     /// </summary>
     /// <param name="id">Sql id.</param>
     /// <returns>Escaped id.</returns>
-    public static string? EscapeSqlId(string? id)
+    public static string? EscapeSqlId(this string? id)
     {
         if (id == null)
         {

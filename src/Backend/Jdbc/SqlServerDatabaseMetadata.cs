@@ -165,7 +165,7 @@ internal class SqlServerDatabaseMetadata : IJdbcDatabaseMetadata
         return new BestRowIdentifierQuery(_connection).WithCatalog(catalog)
             .WithSchema(schema)
             .WithTable(table)
-            .WithColumnType("R")
+            .WithColumnType("V")
             .WithScope(1)
             .WithNullability(true)
             .WithOdbcVersion("3")

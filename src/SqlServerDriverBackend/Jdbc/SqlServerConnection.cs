@@ -17,7 +17,6 @@ using SqlServerDriver.Backend.Jdbc.Statements.Parameters;
 using SqlServerDriver.Backend.Jdbc.Statements.Utils;
 using SqlServerDriver.Backend.Sql;
 using SqlServerDriver.Backend.Sql.Commands;
-using SqlServerDriver.Backend.Sql.Enums;
 using SqlServerDriver.Backend.Sql.Queries;
 using SqlServerDriver.Backend.Translators;
 using SqlServerDriver.Backend.Utils;
@@ -520,7 +519,7 @@ internal class SqlServerConnection : IJdbcConnection
 
         Catalog = _sqlConnection.Database;
         IsolationLevel = JdbcTransactionIsolation.RepeatableRead;
-        Holdability = JdbcResultSetHoldability.Closed;
+        Holdability = JdbcResultSetHoldability.CloseCursorsAtCommit;
         IsAutoCommitMode = true;
         ServerVersion = new SqlServerVersion(_sqlConnection.ServerVersion);
 

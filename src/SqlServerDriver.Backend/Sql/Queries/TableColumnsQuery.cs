@@ -13,9 +13,9 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
 
     public override string[] ColumnNames { get; } = Array.Empty<string>();
 
-    public override (int i, IColumnValueFilter filter)[] Filters { get; } =
+    public override (int, IColumnValueFilter)[] Filters { get; } =
     [
-        (5, DataTypeColumnValueFilter.Instance),
+        (4, DataTypeColumnValueFilter.Instance),
     ];
 
     public TableColumnsQuery WithTableNamePattern(string functionNamePattern)
@@ -95,8 +95,8 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
         return new RdParsedStatement(
             string.Format(query, GetSpColumns(isKatmaiOrNewer)),
             isKatmaiOrNewer
-                ? [1060, 1063, 1066, 1069, 1072, 1075]
-                : [1056, 1059, 1062, 1065, 1068],
+                ? [1050, 1053, 1056, 1059, 1062, 1065]
+                : [1046, 1049, 1052, 1055, 1058],
             null,
             false
         );

@@ -29,15 +29,8 @@ internal class TypeInfoQuery(SqlServerConnection connection) : PreparedQuery(con
         "LITERAL_SUFFIX",
         "CREATE_PARAMS",
         "NULLABLE",
-        "typeNoNulls",
-        "typeNullable",
-        "typeNullableUnknown",
         "CASE_SENSITIVE",
         "SEARCHABLE",
-        "typePredNone",
-        "typePredChar",
-        "typePredBasic",
-        "typeSearchable",
         "UNSIGNED_ATTRIBUTE",
         "FIXED_PREC_SCALE",
         "AUTO_INCREMENT",
@@ -49,9 +42,9 @@ internal class TypeInfoQuery(SqlServerConnection connection) : PreparedQuery(con
         "NUM_PREC_RADIX",
     ];
 
-    public override (int i, IColumnValueFilter filter)[] Filters { get; } =
+    public override (int, IColumnValueFilter)[] Filters { get; } =
     [
-        (2, DataTypeColumnValueFilter.Instance),
+        (1, DataTypeColumnValueFilter.Instance),
     ];
 
     public TypeInfoQuery WithOdbcVersion(string version)

@@ -34,9 +34,9 @@ namespace SqlServerDriver.Backend.Sql.Queries
       "PSEUDO_COLUMN"
     };
 
-    public override (int columnIndex, IColumnValueFilter filter)[] Filters { get; } =
+    public override (int, IColumnValueFilter)[] Filters { get; } =
     {
-      (3, DataTypeColumnValueFilter.Instance)
+      (2, DataTypeColumnValueFilter.Instance)
     };
 
     public BestRowIdentifierQuery(SqlServerConnection connection) : base(connection, GetQuery(connection),

@@ -4,7 +4,7 @@ namespace SqlServerDriver.Backend.Sql.Queries
 {
   internal class CrossReferenceQuery : ForeignKeysQuery
   {
-    public CrossReferenceQuery(SqlServerConnection connection) : base(connection, ForeignKeysType.Cross)
+    public CrossReferenceQuery(SqlServerConnection connection) : base(connection, 2)
     {
     }
 

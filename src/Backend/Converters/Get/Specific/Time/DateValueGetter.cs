@@ -34,6 +34,9 @@ internal class DateValueGetter: ISpecificValueGetter
             case DateTime dateValue:
                 result = new Date(dateValue);
                 return true;
+            case Date date:
+                result = date;
+                return true;
             default:
                 //checking reached till that stage means that we return default null value
                 result = null;

@@ -9,26 +9,26 @@ internal class ExportedKeysQuery : ForeignKeysQuery
     public ExportedKeysQuery(SqlServerConnection connection)
         : base(connection, 2)
     {
-        Statement.GetParameter(3).SetValue((string) null, Types.VARCHAR);
-        Statement.GetParameter(4).SetValue((string) null, Types.VARCHAR);
-        Statement.GetParameter(5).SetValue((string) null, Types.VARCHAR);
+        Statement.GetParameter(3).SetValue((string) null, 12);
+        Statement.GetParameter(4).SetValue((string) null, 12);
+        Statement.GetParameter(5).SetValue((string) null, 12);
     }
 
     public ExportedKeysQuery WithParentTableName(string parentTableName)
     {
-        Statement.GetParameter(0).SetValue(parentTableName, Types.VARCHAR);
+        Statement.GetParameter(0).SetValue(parentTableName, 12);
         return this;
     }
 
     public ExportedKeysQuery WithParentSchemaName(string parentSchemaName)
     {
-        Statement.GetParameter(1).SetValue(parentSchemaName, Types.VARCHAR);
+        Statement.GetParameter(1).SetValue(parentSchemaName, 12);
         return this;
     }
 
     public ExportedKeysQuery WithParentCatalogName(string parentCatalogName)
     {
-        Statement.GetParameter(2).SetValue(parentCatalogName, Types.VARCHAR);
+        Statement.GetParameter(2).SetValue(parentCatalogName, 12);
         return this;
     }
 }

@@ -31,20 +31,20 @@ internal class FunctionsQuery : PreparedQuery
     public FunctionsQuery WithFunctionNamePattern(string functionNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(functionNamePattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(functionNamePattern), 12);
         return this;
     }
 
     public FunctionsQuery WithSchemaPattern(string schemaPattern)
     {
         Statement.GetParameter(1)
-            .SetValue(SqlStringUtils.Escape(schemaPattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(schemaPattern), 12);
         return this;
     }
 
     public FunctionsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, Types.VARCHAR);
+        Statement.GetParameter(2).SetValue(catalog, 12);
         return this;
     }
 }

@@ -9,26 +9,26 @@ internal class ImportedKeysQuery : ForeignKeysQuery
     public ImportedKeysQuery(SqlServerConnection connection)
         : base(connection, 5)
     {
-        Statement.GetParameter(0).SetValue((string) null, Types.VARCHAR);
-        Statement.GetParameter(1).SetValue((string) null, Types.VARCHAR);
-        Statement.GetParameter(2).SetValue((string) null, Types.VARCHAR);
+        Statement.GetParameter(0).SetValue((string) null, 12);
+        Statement.GetParameter(1).SetValue((string) null, 12);
+        Statement.GetParameter(2).SetValue((string) null, 12);
     }
 
     public ImportedKeysQuery WithForeignTableName(string foreignTableName)
     {
-        Statement.GetParameter(3).SetValue(foreignTableName, Types.VARCHAR);
+        Statement.GetParameter(3).SetValue(foreignTableName, 12);
         return this;
     }
 
     public ImportedKeysQuery WithForeignSchemaName(string foreignSchemaName)
     {
-        Statement.GetParameter(4).SetValue(foreignSchemaName, Types.VARCHAR);
+        Statement.GetParameter(4).SetValue(foreignSchemaName, 12);
         return this;
     }
 
     public ImportedKeysQuery WithForeignCatalogName(string foreignCatalogName)
     {
-        Statement.GetParameter(5).SetValue(foreignCatalogName, Types.VARCHAR);
+        Statement.GetParameter(5).SetValue(foreignCatalogName, 12);
         return this;
     }
 }

@@ -44,38 +44,38 @@ internal class IndexInfoQuery : PreparedQuery
 
     public IndexInfoQuery WithTable(string table)
     {
-        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), Types.VARCHAR);
+        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), 12);
         return this;
     }
 
     public IndexInfoQuery WithSchema(string schema)
     {
-        Statement.GetParameter(1).SetValue(schema, Types.VARCHAR);
+        Statement.GetParameter(1).SetValue(schema, 12);
         return this;
     }
 
     public IndexInfoQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, Types.VARCHAR);
+        Statement.GetParameter(2).SetValue(catalog, 12);
         return this;
     }
 
     public IndexInfoQuery WithIndexNamePattern(string indexNamePattern)
     {
         Statement.GetParameter(3)
-            .SetValue(SqlStringUtils.Escape(indexNamePattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(indexNamePattern), 12);
         return this;
     }
 
     public IndexInfoQuery WithUniqueness(bool isUnique)
     {
-        Statement.GetParameter(4).SetValue(isUnique ? "Y" : "N", Types.VARCHAR);
+        Statement.GetParameter(4).SetValue(isUnique ? "Y" : "N", 12);
         return this;
     }
 
     public IndexInfoQuery WithApproximation(bool approximate)
     {
-        Statement.GetParameter(5).SetValue(approximate ? "Q" : "E", Types.VARCHAR);
+        Statement.GetParameter(5).SetValue(approximate ? "Q" : "E", 12);
         return this;
     }
 

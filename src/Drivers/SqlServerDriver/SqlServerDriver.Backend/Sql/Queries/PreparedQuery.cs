@@ -31,8 +31,9 @@ internal abstract class PreparedQuery : Query<SqlServerPreparedStatement, Prepar
             ExecutionMode.SpDoNotWrapWithExec,
             query,
             JdbcResultSetType.ForwardOnly,
-            JdbcResultSetConcurrency.ConcurrencyReadOnly,
-            connection.Holdability);
+            JdbcResultSetConcurrency.ReadOnly,
+            connection.Holdability,
+            0, 0, 100, FetchDirection.Forward, 0);
     }
 
     protected static ChangeCatalogExecutionHandler<SqlServerPreparedStatement, PreparedStatementQuery> ChangeCatalog(

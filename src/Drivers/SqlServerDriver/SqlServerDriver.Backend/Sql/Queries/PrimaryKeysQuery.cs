@@ -28,19 +28,19 @@ internal class PrimaryKeysQuery : PreparedQuery
 
     public PrimaryKeysQuery WithTable(string table)
     {
-        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), Types.VARCHAR);
+        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), 12);
         return this;
     }
 
     public PrimaryKeysQuery WithSchema(string schema)
     {
-        Statement.GetParameter(1).SetValue(SqlStringUtils.Escape(schema), Types.VARCHAR);
+        Statement.GetParameter(1).SetValue(SqlStringUtils.Escape(schema), 12);
         return this;
     }
 
     public PrimaryKeysQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, Types.VARCHAR);
+        Statement.GetParameter(2).SetValue(catalog, 12);
         return this;
     }
 }

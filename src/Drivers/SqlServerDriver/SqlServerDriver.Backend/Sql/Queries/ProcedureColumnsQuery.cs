@@ -46,7 +46,7 @@ internal class ProcedureColumnsQuery : PreparedQuery
 
     public override (int, IColumnValueFilter)[] Filters { get; } =
     {
-        (6, DataTypeColumnValueFilter.Instance)
+        (5, DataTypeColumnValueFilter.Instance)
     };
 
     public ProcedureColumnsQuery(SqlServerConnection connection)
@@ -57,33 +57,33 @@ internal class ProcedureColumnsQuery : PreparedQuery
     public ProcedureColumnsQuery WithProcedureNamePattern(string functionNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(functionNamePattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(functionNamePattern), 12);
         return this;
     }
 
     public ProcedureColumnsQuery WithSchemaPattern(string schemaPattern)
     {
         Statement.GetParameter(1)
-            .SetValue(SqlStringUtils.Escape(schemaPattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(schemaPattern), 12);
         return this;
     }
 
     public ProcedureColumnsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, Types.VARCHAR);
+        Statement.GetParameter(2).SetValue(catalog, 12);
         return this;
     }
 
     public ProcedureColumnsQuery WithColumnNamePattern(string columnNamePattern)
     {
         Statement.GetParameter(3)
-            .SetValue(SqlStringUtils.Escape(columnNamePattern), Types.VARCHAR);
+            .SetValue(SqlStringUtils.Escape(columnNamePattern), 12);
         return this;
     }
 
     public ProcedureColumnsQuery WithOdbcVersion(string version)
     {
-        Statement.GetParameter(4).SetValue(version, Types.VARCHAR);
+        Statement.GetParameter(4).SetValue(version, 12);
         return this;
     }
 

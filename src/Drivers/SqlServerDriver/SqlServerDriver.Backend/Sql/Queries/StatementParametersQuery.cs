@@ -24,7 +24,7 @@ internal class StatementParametersQuery : PreparedQuery
 
     public StatementParametersQuery WithSql(string sql)
     {
-        Statement.GetParameter(0).SetValue(sql, Types.VARCHAR);
+        Statement.GetParameter(0).SetValue(sql, 12);
         return this;
     }
 

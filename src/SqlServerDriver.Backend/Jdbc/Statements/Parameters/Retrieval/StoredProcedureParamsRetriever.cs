@@ -87,9 +87,9 @@ internal class StoredProcedureParamsRetriever
         {
             case 2:
                 return ParameterMode.InOut;
-            case 3:
-                return ParameterMode.Out;
             case 4:
+                return ParameterMode.Out;
+            case 5:
                 return ParameterMode.ReturnValue;
             default:
                 return ParameterMode.In;

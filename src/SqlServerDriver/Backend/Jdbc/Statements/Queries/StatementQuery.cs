@@ -51,7 +51,7 @@ internal class StatementQuery : IStatementQuery
             ResultSetConcurrency == JdbcResultSetConcurrency.ReadOnly)
             return false;
 
-        if (ExecutionMethod is ExecutionMethod.ExecuteUpdate or ExecutionMethod.ExecuteBatch)
+        if (ExecutionMethod is ExecutionMethod.Update or ExecutionMethod.Batch)
             return false;
 
         return Sql.StartsWith("select", StringComparison.OrdinalIgnoreCase) ||

@@ -1,0 +1,6 @@
+namespace SqlServerDriver.Backend.Sql.SqlReader.Statements.Errors;
+
+public interface IErrorStatement : IExecutedStatement
+{
+    Exception Error { get; }
+}

@@ -1,0 +1,6 @@
+namespace SqlServerDriver.Backend.Sql.SqlReader.Statements;
+
+internal interface ICanBeDrained
+{
+    void Drain();
+}

@@ -1,0 +1,6 @@
+namespace SqlServerDriver.Backend.Sql.SqlReader.Statements.UpdateCounts;
+
+public interface IUpdateCount : IExecutedStatement
+{
+    int RowsAffected { get; }
+}

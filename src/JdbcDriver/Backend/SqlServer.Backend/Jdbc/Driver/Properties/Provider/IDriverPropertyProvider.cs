@@ -1,0 +1,8 @@
+using JdbcDriver.Backend.Contracts.Interfaces;
+
+namespace SqlServerDriver.Backend.Jdbc.Driver.Properties.Provider;
+
+internal interface IDriverPropertyProvider
+{
+    IEnumerable<IDriverProperty> GetAll();
+}

@@ -1,0 +1,8 @@
+namespace SqlServerDriver.Backend.Jdbc.Statements;
+
+internal interface ISqlServerStatement
+{
+    void OnResultSetCreated();
+
+    void OnResultSetClosed();
+}

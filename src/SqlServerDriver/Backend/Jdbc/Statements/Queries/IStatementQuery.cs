@@ -1,0 +1,8 @@
+namespace SqlServerDriver.Backend.Jdbc.Statements.Queries;
+
+internal interface IStatementQuery
+{
+    bool ShouldUseServerCursor();
+
+    void Cancel();
+}
