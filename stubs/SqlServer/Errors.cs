@@ -10,9 +10,9 @@ internal static class Errors
     {
         var text = exception.Message;
         Match m;
-        if ((m = Regex.Match(text, @"no such table: (?:\w+\.)?(\S+)")).Success)
+        if ((m = Regex.Match(text, @"no such table: (?:\w+\.)?([\w$#]+)")).Success)
             return (208, $"Invalid object name '{m.Groups[1].Value}'.");
-        if ((m = Regex.Match(text, @"no such column: (\S+)")).Success)
+        if ((m = Regex.Match(text, @"no such column: ([\w$#.]+)")).Success)
             return (207, $"Invalid column name '{m.Groups[1].Value}'.");
         if ((m = Regex.Match(text, @"near ""([^""]*)"": syntax error")).Success)
             return (102, $"Incorrect syntax near '{m.Groups[1].Value}'.");

@@ -1,0 +1,148 @@
+using JdbcDriver.Backend.Contracts.Exceptions;
+using JdbcDriver.Backend.Contracts.Interfaces;
+using JdbcDriver.Backend.Contracts.Models;
+using JetBrains.Lifetimes;
+using Microsoft.Data.SqlClient;
+using Xunit;
+
+namespace SqlServerDriver.Backend.Tests;
+
+public class StatementTests : IClassFixture<StandIn>, IDisposable
+{
+    private readonly IJdbcConnection _connection;
+
+    public StatementTests(StandIn standIn)
+    {
+        StandIn = standIn;
+        _connection = standIn.Connect();
+    }
+
+    private StandIn StandIn { get; }
+
+    public void Dispose() => _connection.Close();
+
+    private string Table(string columns)
+    {
+        var name = "t" + Guid.NewGuid().ToString("N")[..8];
+        _connection.Run($"CREATE TABLE {name}({columns})");
+        return name;
+    }
+
+    [Fact]
+    public void Execute_AnswersResultSetsAndUpdateCounts()
+    {
+        var table = Table("id int, name nvarchar(20)");
+        var statement = _connection.Statement();
+
+        var insert = statement.Execute($"INSERT INTO {table} VALUES (1, 'a'), (2, 'b')");
+        var select = statement.Execute($"SELECT name FROM {table} ORDER BY id");
+
+        Assert.Equal(2, insert.UpdateCount);
+        Assert.Null(insert.ResultSet);
+        Assert.Equal(["a", "b"], select.ResultSet!.Rows().Select(r => r[0]));
+        Assert.Equal(1, statement.ExecuteUpdate($"DELETE FROM {table} WHERE id = 1"));
+        Assert.Equal(["b"], statement.ExecuteQuery($"SELECT name FROM {table}").Rows().Select(r => r[0]));
+    }
+
+    [Fact]
+    public void ExecuteBatch_AnswersTheCountOfEachStatement()
+    {
+        var table = Table("id int");
+        var statement = _connection.Statement();
+
+        var result = statement.ExecuteBatch([$"INSERT INTO {table} VALUES (1)", $"INSERT INTO {table} VALUES (2), (3)", $"DELETE FROM {table}"]);
+
+        Assert.Equal([1, 2, 3], result.UpdateCounts);
+        Assert.Null(result.Error);
+    }
+
+    [Fact]
+    public void GetNextResult_WalksSeveralResultsAndMessagesArriveAsInfoMessage()
+    {
+        var table = Table("id int");
+        var statement = _connection.Statement();
+        var messages = new List<ServerInformationMessage>();
+        using var lifetime = new LifetimeDefinition();
+        statement.InfoMessage.Advise(lifetime.Lifetime, messages.Add);
+
+        var first = statement.Execute($"INSERT INTO {table} VALUES (5); PRINT 'halfway'; SELECT id FROM {table}");
+        var second = statement.GetNextResult().ResultSet!.Rows();
+        var end = statement.GetNextResult();
+
+        Assert.Equal(1, first.UpdateCount);
+        Assert.Equal([5], second.Select(r => r[0]));
+        Assert.Equal(-1, end.UpdateCount);
+        Assert.Null(end.ResultSet);
+        Assert.Equal("halfway", Assert.Single(messages).Message);
+    }
+
+    [Fact]
+    public void MaxRowsAndMaxFieldSize_CutWhatComesBack()
+    {
+        var table = Table("id int, body nvarchar(max)");
+        _connection.Run($"INSERT INTO {table} VALUES (1, 'abcdefghij'), (2, 'x'), (3, 'y')");
+        var statement = _connection.Statement();
+        statement.MaxRows = 2;
+        statement.MaxFieldSize = 8;
+
+        var rows = statement.ExecuteQuery($"SELECT id, body FROM {table} ORDER BY id").Rows();
+
+        Assert.Equal(2, rows.Count);
+        Assert.Equal("abcd", rows[0][1]);
+    }
+
+    [Fact]
+    public void ExecuteUpdate_OfASelect_FailsAsResultSetReceived()
+    {
+        var statement = _connection.Statement();
+
+        var error = Assert.Throws<ExpectedException>(() => statement.ExecuteUpdate("SELECT 1"));
+
+        Assert.Contains("Update", error.Message);
+    }
+
+    [Fact]
+    public void SyntaxError_ConvertsToSqlState42000()
+    {
+        var statement = _connection.Statement();
+
+        var first = Assert.ThrowsAny<Exception>(() => statement.Execute("SELEC 1"));
+        statement.Execute("SELECT 1; SELEC 2");
+        var later = Assert.Throws<SqlException>(() => statement.GetNextResult());
+
+        Assert.Equal("42000", (first as DbmsException ?? StandIn.Converter.AsDbmsException(first))!.SqlState);
+        Assert.Equal("42000", StandIn.Converter.AsDbmsException(later)!.SqlState);
+        Assert.Equal(102, later.Number);
+    }
+
+    [Fact]
+    public void Cancel_FromAnotherThread_EndsARunningStatement()
+    {
+        var statement = _connection.Statement();
+        var started = DateTime.UtcNow;
+
+        var cancel = Task.Run(async () =>
+        {
+            await Task.Delay(500);
+            statement.Cancel();
+        });
+        Assert.ThrowsAny<Exception>(() => statement.Execute("WAITFOR DELAY '00:00:20'"));
+        cancel.Wait();
+
+        Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+        Assert.Equal([1], _connection.Query("SELECT 1").Select(r => r[0]));
+    }
+
+    [Fact]
+    public void QueryTimeout_EndsARunningStatement()
+    {
+        var statement = _connection.Statement();
+        statement.QueryTimeout = 1;
+        var started = DateTime.UtcNow;
+
+        var error = Assert.Throws<SqlException>(() => statement.Execute("WAITFOR DELAY '00:00:20'"));
+
+        Assert.Contains("timeout", error.Message, StringComparison.OrdinalIgnoreCase);
+        Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(10));
+    }
+}
