@@ -115,8 +115,21 @@ internal sealed class SqlType
         _ => throw new NotSupportedException(Name)
     };
 
-    public void WriteTypeInfo(TdsWriter w)
+    /// <summary>The token of the fixed-length form, which SQL Server uses for the columns that don't allow nulls.</summary>
+    private byte? FixedToken => Name switch
     {
+        "tinyint" => 0x30, "smallint" => 0x34, "int" => 0x38, "bigint" => 0x7F, "bit" => 0x32, "real" => 0x3B, "float" => 0x3E,
+        "money" => 0x3C, "smallmoney" => 0x7A, "datetime" => 0x3D, "smalldatetime" => 0x3A, _ => null
+    };
+
+    public void WriteTypeInfo(TdsWriter w, bool nullable = true)
+    {
+        if (!nullable && FixedToken is { } fixedToken)
+        {
+            w.Byte(fixedToken);
+            return;
+        }
+
         w.Byte(Token);
         switch (Name)
         {
@@ -276,8 +289,15 @@ internal sealed class SqlType
     }
 
     /// <summary>Writes a value of this type; <paramref name="textSize"/> cuts (max) values to that many bytes.</summary>
-    public void WriteValue(TdsWriter w, object? value, int textSize = -1)
+    public void WriteValue(TdsWriter w, object? value, int textSize = -1, bool nullable = true)
     {
+        var fixedForm = !nullable && FixedToken is not null;
+        void Prefix(int size)
+        {
+            if (!fixedForm)
+                w.Byte((byte)size);
+        }
+
         if (IsString || IsBinary)
         {
             byte[]? bytes = value is null ? null : IsBinary ? Values.ToBytes(value) : Encode(Values.ToText(value));
@@ -301,6 +321,8 @@ internal sealed class SqlType
             return;
         }
 
+        if (value is null && fixedForm)
+            value = 0L;
         if (value is null)
         {
             w.Byte(0);
@@ -310,24 +332,24 @@ internal sealed class SqlType
         switch (Name)
         {
             case "tinyint" or "smallint" or "int" or "bigint":
-                w.Byte((byte)FixedSize);
+                Prefix(FixedSize);
                 WriteUnsigned(w, Convert.ToInt64(Values.ToNumber(value)), FixedSize);
                 break;
             case "bit":
-                w.Byte(1);
+                Prefix(1);
                 w.Byte(Values.ToBool(value) ? (byte)1 : (byte)0);
                 break;
             case "real":
-                w.Byte(4);
+                Prefix(4);
                 w.Bytes(BitConverter.GetBytes(Convert.ToSingle(Values.ToNumber(value))));
                 break;
             case "float":
-                w.Byte(8);
+                Prefix(8);
                 w.Bytes(BitConverter.GetBytes(Convert.ToDouble(Values.ToNumber(value))));
                 break;
             case "money" or "smallmoney":
                 var units = (long)Math.Round(Values.ToDecimal(value) * 10000m);
-                w.Byte((byte)FixedSize);
+                Prefix(FixedSize);
                 if (FixedSize == 4)
                     w.Int((int)units);
                 else
@@ -374,7 +396,7 @@ internal sealed class SqlType
                 break;
             case "datetime" or "smalldatetime":
                 var moment = Values.ToDateTime(value);
-                w.Byte((byte)FixedSize);
+                Prefix(FixedSize);
                 if (FixedSize == 4)
                 {
                     w.UShort((ushort)(moment.Date - DateTimeBase).Days);

@@ -179,7 +179,7 @@ internal sealed class TdsWriter
         {
             Int(0);
             UShort((ushort)((column.Nullable ? 0x01 : 0) | (column.BaseTable is null ? 0 : 0x08)));
-            column.Type.WriteTypeInfo(this);
+            column.Type.WriteTypeInfo(this, column.Nullable);
             BVarChar(column.Name);
         }
     }
@@ -215,7 +215,7 @@ internal sealed class TdsWriter
     {
         Byte(0xD1);
         for (var i = 0; i < columns.Count; i++)
-            columns[i].Type.WriteValue(this, values[i], TextSize);
+            columns[i].Type.WriteValue(this, values[i], TextSize, columns[i].Nullable);
     }
 
     public void ReturnValue(ushort ordinal, string name, SqlType type, object? value)
