@@ -64,6 +64,7 @@ internal sealed partial class Engine : IDisposable
         connection.CreateFunction("db_name", () => _database);
         connection.CreateFunction("system_user", () => _user);
         connection.CreateFunction("getdate", () => Values.ToStorage(DateTime.Now));
+        connection.CreateFunction("like", (string? pattern, string? value) => Like(value, pattern));
         Run(connection, "PRAGMA foreign_keys = ON; ATTACH DATABASE ':memory:' AS sys");
         return connection;
     }

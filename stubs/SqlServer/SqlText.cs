@@ -225,7 +225,7 @@ internal static class SqlText
     public static Dictionary<int, SqlType> CastTypes(string sql)
     {
         var result = new Dictionary<int, SqlType>();
-        var match = Regex.Match(sql, @"^\s*SELECT\s+(?:DISTINCT\s+)?(.*?)(?:\bFROM\b|\bUNION\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        var match = Regex.Match(sql, @"^\s*SELECT\s+(?:DISTINCT\s+)?(.*?)(?:\bFROM\b|\bUNION\b|\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         if (!match.Success)
             return result;
         var items = SplitList(match.Groups[1].Value);
