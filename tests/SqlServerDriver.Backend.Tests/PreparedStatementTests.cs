@@ -43,6 +43,7 @@ public class PreparedStatementTests : IClassFixture<StandIn>, IDisposable
         var error = Assert.Throws<ExpectedException>(() => statement.ExecuteQuery());
 
         Assert.Equal("Parameter with index 2 is not set", error.Message);
+        Assert.Throws<ExpectedException>(() => statement.StatementParameters[1].SetValue(1, 99));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Exceptions;
 using JdbcDriver.Backend.Contracts.Interfaces;
 using JdbcDriver.Backend.Contracts.Models;
@@ -89,6 +90,31 @@ public class StatementTests : IClassFixture<StandIn>, IDisposable
 
         Assert.Equal(2, rows.Count);
         Assert.Equal("abcd", rows[0][1]);
+    }
+
+    [Fact]
+    public void ResultSet_DrainedByTheNextCommand_StillReadsEveryType()
+    {
+        var table = Table("d date, t time, s nvarchar(10), b tinyint, g uniqueidentifier, m decimal(6,2), f float");
+        var id = Guid.NewGuid();
+        _connection.Run($"INSERT INTO {table} VALUES ('2024-02-29', '10:20:30', 'text', 7, '{id}', 12.5, 0.25)");
+        var first = _connection.Statement().ExecuteQuery($"SELECT d, t, s, b, g, m, f FROM {table}");
+
+        _connection.Statement().ExecuteQuery("SELECT 1").Rows();
+        var row = Assert.Single(first.Rows());
+
+        Assert.Equal([new DateTime(2024, 2, 29), new TimeSpan(10, 20, 30), "text", (byte)7, id, "12.50", 0.25], row);
+    }
+
+    [Fact]
+    public void Statement_WithOtherHoldabilityThanTheConnection_IsRefused()
+    {
+        var error = Assert.ThrowsAny<Exception>(() => _connection.CreateStatement(JdbcResultSetType.ForwardOnly,
+            JdbcResultSetConcurrency.ReadOnly, JdbcResultSetHoldability.HoldCursorsOverCommit, 0, 0, 100, FetchDirection.Forward, 0));
+
+        // the container that builds the statement wraps the refusal
+        Assert.IsType<ExpectedException>(error.GetBaseException());
+        Assert.Contains("holdability", error.GetBaseException().Message);
     }
 
     [Fact]
