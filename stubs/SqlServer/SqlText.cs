@@ -53,37 +53,14 @@ internal static class SqlText
     }
 
     /// <summary>Splits a batch at the semicolons outside quotes, comments and parentheses.</summary>
-    public static List<string> Split(string sql)
-    {
-        var statements = new List<string>();
-        var depth = 0;
-        var start = 0;
-        for (var i = 0; i < sql.Length; i++)
-        {
-            var skip = Skip(sql, i);
-            if (skip > 0)
-            {
-                i += skip - 1;
-                continue;
-            }
-
-            if (sql[i] == '(') depth++;
-            else if (sql[i] == ')') depth--;
-            else if (sql[i] == ';' && depth == 0)
-            {
-                statements.Add(sql[start..i]);
-                start = i + 1;
-            }
-        }
-
-        statements.Add(sql[start..]);
-        return statements.Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
-    }
+    public static List<string> Split(string sql) => SplitAt(sql, ';');
 
     /// <summary>Splits at the commas outside quotes and parentheses.</summary>
-    public static List<string> SplitList(string text)
+    public static List<string> SplitList(string text) => SplitAt(text, ',');
+
+    private static List<string> SplitAt(string text, char separator)
     {
-        var items = new List<string>();
+        var parts = new List<string>();
         var depth = 0;
         var start = 0;
         for (var i = 0; i < text.Length; i++)
@@ -97,16 +74,15 @@ internal static class SqlText
 
             if (text[i] == '(') depth++;
             else if (text[i] == ')') depth--;
-            else if (text[i] == ',' && depth == 0)
+            else if (text[i] == separator && depth == 0)
             {
-                items.Add(text[start..i].Trim());
+                parts.Add(text[start..i]);
                 start = i + 1;
             }
         }
 
-        if (text[start..].Trim().Length > 0)
-            items.Add(text[start..].Trim());
-        return items;
+        parts.Add(text[start..]);
+        return parts.Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
     }
 
     /// <summary>The names of the @variables a statement uses.</summary>

@@ -38,8 +38,6 @@ internal sealed class TdsReader(byte[] data, int position = 0)
 
     public string BVarChar() => Chars(Byte());
 
-    public string UsVarChar() => Chars(UShort());
-
     /// <summary>A partially length-prefixed value: total length, then chunks up to a zero chunk.</summary>
     public byte[]? Plp()
     {
@@ -76,8 +74,6 @@ internal sealed class TdsWriter
     public long Length => _stream.Length;
 
     public byte[] ToArray() => _stream.ToArray();
-
-    public void Clear() => _stream.SetLength(0);
 
     public void Byte(byte value) => _stream.WriteByte(value);
 

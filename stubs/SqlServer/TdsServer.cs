@@ -2,7 +2,6 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 
 namespace SqlServer.StandIn;
 
@@ -238,6 +237,4 @@ internal sealed class Session
         Send(writer.ToArray());
         return engine;
     }
-
-    internal static string Decode(byte[] bytes) => Encoding.Unicode.GetString(bytes);
 }
