@@ -106,9 +106,9 @@ internal sealed partial class Engine : IDisposable
                 else
                     Statement(statement, scope, w);
             }
-            catch (Exception e) when (e is ServerError or SqliteException or FormatException or InvalidCastException or OverflowException)
+            catch (Exception e)
             {
-                var (number, message) = e is ServerError error ? (error.Number, error.Message) : Errors.Map(e, _db);
+                var (number, message) = Errors.Map(e, _db);
                 w.Message(true, number, 1, 16, message);
                 w.Done(TdsWriter.DoneError | TdsWriter.DoneMore, 0, 0, scope.DoneToken);
             }

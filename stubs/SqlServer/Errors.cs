@@ -8,6 +8,8 @@ internal static class Errors
 {
     public static (int number, string message) Map(Exception exception, SqliteConnection db)
     {
+        if (exception is ServerError error)
+            return (error.Number, error.Message);
         var text = exception.Message;
         Match m;
         if ((m = Regex.Match(text, @"no such table: (?:\w+\.)?([\w$#]+)")).Success)

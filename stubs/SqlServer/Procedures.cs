@@ -115,9 +115,9 @@ internal sealed partial class Engine
 
             status = Call(SqlText.LastPart(name).ToLowerInvariant(), parameters, scope, w);
         }
-        catch (Exception e) when (e is ServerError or SqliteException or FormatException or InvalidCastException or NotSupportedException)
+        catch (Exception e)
         {
-            var (number, message) = e is ServerError error ? (error.Number, error.Message) : Errors.Map(e, _db);
+            var (number, message) = Errors.Map(e, _db);
             w.Message(true, number, 1, 16, message);
             w.Done(TdsWriter.DoneError | TdsWriter.DoneMore, 0, 0, 0xFF);
         }

@@ -107,8 +107,9 @@ internal sealed class Session
                     Send(writer.ToArray());
             }
         }
-        catch (Exception e) when (e is IOException or SocketException or ObjectDisposedException or EndOfStreamException)
+        catch (Exception)
         {
+            // the client went away, or sent what this stand-in can't read: the session ends
         }
         finally
         {
