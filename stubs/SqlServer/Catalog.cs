@@ -210,7 +210,8 @@ internal sealed partial class Engine
                 }
                 break;
             case "sp_datatype_info_100" or "sp_datatype_info":
-                var dataType = Text(0) is { } requested ? int.Parse(requested) : 0;
+                var dataType = arguments.FirstOrDefault(a => a.Name.Length == 0 || a.Name.Equals("@data_type", StringComparison.OrdinalIgnoreCase))
+                    ?.Value is { } requested ? Convert.ToInt32(Values.ToNumber(requested)) : 0;
                 result = new ResultSet([
                     Col("TYPE_NAME", "sysname"), Col("DATA_TYPE", "smallint"), Col("PRECISION", "int"), Col("LITERAL_PREFIX", "varchar(32)"),
                     Col("LITERAL_SUFFIX", "varchar(32)"), Col("CREATE_PARAMS", "varchar(32)"), Col("NULLABLE", "smallint"), Col("CASE_SENSITIVE", "smallint"),

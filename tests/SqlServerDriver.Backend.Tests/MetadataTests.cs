@@ -104,7 +104,10 @@ public class MetadataTests(MetadataSchema schema) : IClassFixture<MetadataSchema
         Assert.Equal(["order_total;1"], Column(_metadata.GetFunctions(null!, null!, "order%"), "FUNCTION_NAME"));
         Assert.Equal(["@RETURN_VALUE", "@id", "@total"], Column(_metadata.GetProcedureColumns(null!, null!, "order_total", null!), "COLUMN_NAME"));
         Assert.Equal([(short)4, (short)3], Column(_metadata.GetFunctionColumns(null!, null!, "order_total", "@%"), "DATA_TYPE").Skip(1));
-        Assert.Contains("decimal", Column(_metadata.GetTypeInfo(), "TYPE_NAME"));
+        var types = Rows(_metadata.GetTypeInfo()).ToDictionary(r => (string)r[0]!, r => r[1]);
+        Assert.Equal((short)4, types["int"]);
+        Assert.Equal((short)-15, types["nchar"]);
+        Assert.Equal((short)8, types["float"]);
     }
 
     [Fact]

@@ -7,15 +7,15 @@ namespace SqlServerDriver.Backend.Sql.Queries;
 internal class TypeInfoQuery(SqlServerConnection connection) : PreparedQuery(connection, GetQuery(connection))
 {
     private static readonly RdParsedStatement QueryForKatmaiOrNewer = new (
-        "EXEC sp_datatype_info_100 ?",
-        [26],
+        "EXEC sp_datatype_info_100 @ODBCVer = ?",
+        [37],
         new RdFullyQualifiedName("sp_datatype_info_100"),
         false
     );
 
     private static readonly RdParsedStatement QueryForOldVersions = new (
-        "EXEC sp_datatype_info ?",
-        [22],
+        "EXEC sp_datatype_info @ODBCVer = ?",
+        [33],
         new RdFullyQualifiedName("sp_datatype_info"),
         false
     );
