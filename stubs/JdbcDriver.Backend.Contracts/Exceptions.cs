@@ -4,8 +4,8 @@ namespace JdbcDriver.Backend.Contracts.Exceptions;
 /// <summary>An error the driver expects and reports to the user as it is.</summary>
 public class ExpectedException(string message) : Exception(message);
 
-/// <summary>An error of the database server, with its number and SQLState.</summary>
-public class DbmsException(string message, int errorCode, string sqlState) : Exception(message)
+/// <summary>An error of the database server, with its number and SQLState: expected, as the user's SQL caused it.</summary>
+public class DbmsException(string message, int errorCode, string sqlState) : ExpectedException(message)
 {
     public int ErrorCode { get; } = errorCode;
 

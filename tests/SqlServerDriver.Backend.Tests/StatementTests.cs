@@ -58,6 +58,18 @@ public class StatementTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
+    public void ExecuteBatch_WithAFailingStatement_CountsTheOthersAndKeepsTheError()
+    {
+        var table = Table("id int");
+        var statement = _connection.Statement();
+
+        var result = statement.ExecuteBatch([$"INSERT INTO {table} VALUES (1)", "INSERT INTO nowhere VALUES (2)", $"INSERT INTO {table} VALUES (3)"]);
+
+        Assert.Equal([1, -3, 1], result.UpdateCounts);
+        Assert.Equal("S0002", Assert.IsType<DbmsException>(result.Error).SqlState);
+    }
+
+    [Fact]
     public void GetNextResult_WalksSeveralResultsAndMessagesArriveAsInfoMessage()
     {
         var table = Table("id int");
