@@ -70,9 +70,12 @@ internal class RowPrinter : IRowsReceiver
     public void Add(RdGetResultSetRow row)
     {
         Count++;
-        Console.WriteLine(string.Join(" | ", row.Columns.Select(c => c.Value is RdNullResponse
-            ? "NULL"
-            : Convert.ToString(c.Value.GetType().GetProperty("Value")?.GetValue(c.Value) is Date date ? date.Value.ToString("yyyy-MM-dd") : c.Value.GetType().GetProperty("Value")?.GetValue(c.Value)))));
+        Console.WriteLine(string.Join(" | ", row.Columns.Select(c => c.Value.GetType().GetProperty("Value")?.GetValue(c.Value) switch
+        {
+            null => "NULL",
+            Date date => date.Value.ToString("yyyy-MM-dd"),
+            var value => Convert.ToString(value)
+        })));
     }
 
     public void Done()

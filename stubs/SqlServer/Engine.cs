@@ -397,15 +397,9 @@ internal sealed partial class Engine : IDisposable
         var rows = new List<object?[]>();
         var capturing = new Scope { Variables = scope.Variables, DoneToken = scope.DoneToken, Capture = rows };
         Statement(exec, capturing, new TdsWriter());
+        var table = SqlText.ToSqlite(target, _tableVariables, 0);
         foreach (var row in rows)
-        {
-            using var command = _db.CreateCommand();
-            var table = SqlText.ToSqlite(target, _tableVariables, 0);
-            command.CommandText = $"INSERT INTO {table} VALUES ({string.Join(", ", row.Select((_, i) => "$v" + i))})";
-            for (var i = 0; i < row.Length; i++)
-                command.Parameters.AddWithValue("$v" + i, Values.ToStorage(row[i]) ?? DBNull.Value);
-            command.ExecuteNonQuery();
-        }
+            Insert(table, row);
 
         Done(scope, w, TdsWriter.CmdInsert, rows.Count);
     }

@@ -161,11 +161,14 @@ internal sealed partial class Engine
 
         var found = FindProcedure(procedure) ?? throw new ServerError(2812, $"Could not find stored procedure '{procedure}'.");
         var inner = new Scope { DoneToken = 0xFF, Capture = scope.Capture };
+        // each parameter's argument: the one named after it, else the unnamed one at its position
+        var bound = found.parameters.Select((parameter, i) =>
+            arguments.FirstOrDefault(a => a.Name.Equals(parameter.Name, StringComparison.OrdinalIgnoreCase))
+            ?? (i < arguments.Count && arguments[i].Name.Length == 0 ? arguments[i] : null)).ToList();
         for (var i = 0; i < found.parameters.Count; i++)
         {
             var parameter = found.parameters[i];
-            var argument = arguments.FirstOrDefault(a => a.Name.Equals(parameter.Name, StringComparison.OrdinalIgnoreCase))
-                           ?? (i < arguments.Count && arguments[i].Name.Length == 0 ? arguments[i] : null);
+            var argument = bound[i];
             inner.Variables[parameter.Name] = argument is not null ? argument.Value
                 : parameter.Default is not null ? Evaluate(parameter.Default, inner)
                 : parameter.Output ? null
@@ -176,9 +179,7 @@ internal sealed partial class Engine
         for (var i = 0; i < found.parameters.Count; i++)
         {
             var parameter = found.parameters[i];
-            var argument = arguments.FirstOrDefault(a => a.Name.Equals(parameter.Name, StringComparison.OrdinalIgnoreCase))
-                           ?? (i < arguments.Count && arguments[i].Name.Length == 0 ? arguments[i] : null);
-            if (parameter.Output && argument is { Output: true })
+            if (parameter.Output && bound[i] is { Output: true } argument)
                 argument.Value = inner.Variables[parameter.Name];
         }
 
