@@ -119,6 +119,16 @@ public class StatementTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
+    public void ColumnMetadata_OfDateAndTimeTypes_GivesTheLengthOfTheirFormat()
+    {
+        var columns = _connection.Statement().ExecuteQuery("SELECT cast('2024-01-02 03:04:05.1234567' as datetime2(7)) AS a, " +
+            "cast('03:04:05' as time(0)) AS b, cast('2024-01-02 03:04:05.123 +01:00' as datetimeoffset(3)) AS c").ColumnsMetadata;
+
+        Assert.Equal([27, 8, 30], columns.Select(c => c.Precision));
+        Assert.Equal([27, 8, 30], columns.Select(c => (int?)c.DisplaySize));
+    }
+
+    [Fact]
     public void Statement_WithOtherHoldabilityThanTheConnection_IsRefused()
     {
         var error = Assert.ThrowsAny<Exception>(() => _connection.CreateStatement(JdbcResultSetType.ForwardOnly,

@@ -15,7 +15,7 @@ namespace SqlServerDriver.Backend.Sql.Types
     {
       var scale = GetScale(metadata);
       var length = "yyyy-mm-dd hh:mm:ss +HH:MM".Length + scale;
-      return length > 0 ? scale + 1 : 0;
+      return scale > 0 ? length + 1 : length;
     }
 
     public override int? GetScale(DbColumn metadata) => metadata.NumericScale;
