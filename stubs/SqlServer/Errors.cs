@@ -33,6 +33,8 @@ internal static class Errors
             return (547, "The statement conflicted with the FOREIGN KEY constraint.");
         if ((m = Regex.Match(text, @"NOT NULL constraint failed: (\w+)\.(\w+)")).Success)
             return (515, $"Cannot insert the value NULL into column '{m.Groups[2].Value}', table '{m.Groups[1].Value}'; column does not allow nulls.");
+        if ((m = Regex.Match(text, @"no such savepoint: ([^']+)")).Success)
+            return (6401, $"Cannot roll back {m.Groups[1].Value}. No transaction or savepoint of that name was found.");
         return (50000, text);
     }
 
