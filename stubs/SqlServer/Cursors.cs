@@ -7,20 +7,22 @@ namespace SqlServer.StandIn;
 /// <summary>
 /// A cursor: its rows at open (a static one answers this snapshot; a keyset one keeps the rowids and reads the rows
 /// again at each fetch) and the current fetch buffer, from row <see cref="Start"/> (1-based) for <see cref="Size"/> rows.
+/// A read-only one (concurrency option READ_ONLY) refuses changes through it.
 /// </summary>
-internal sealed class Cursor(List<Column> columns, List<(long? rowId, object?[] values)> rows, string? table, bool keyset)
+internal sealed class Cursor(List<Column> columns, List<(long? rowId, object?[] values)> rows, string? table, bool keyset, bool readOnly)
 {
     public List<Column> Columns { get; } = columns;
     public List<(long? rowId, object?[] values)> Rows { get; } = rows;
     public string? Table { get; } = table;
     public bool Keyset { get; } = keyset;
+    public bool ReadOnly { get; } = readOnly;
     public int Start { get; set; }
     public int Size { get; set; }
 }
 
 internal sealed partial class Engine
 {
-    private const int KeySetDriven = 1, Static = 8, FastForwardOnly = 16;
+    private const int KeySetDriven = 1, Static = 8, FastForwardOnly = 16, ReadOnlyConcurrency = 1;
     private const int FetchFirst = 1, FetchNext = 2, FetchPrevious = 4, FetchLast = 8, FetchAbsolute = 16, FetchRelative = 32,
         FetchRefresh = 128, FetchPreviousNoAdjust = 512;
 
@@ -32,7 +34,7 @@ internal sealed partial class Engine
         switch (procedure)
         {
             case "sp_cursoropen":
-                OpenCursor(Values.ToText(arguments[1].Value!), Int(2), arguments[0], arguments[4], scope, w);
+                OpenCursor(Values.ToText(arguments[1].Value!), Int(2), Int(3), arguments[0], arguments[4], scope, w);
                 return true;
             case "sp_cursorprepare":
                 var handle = _databases.NextHandle();
@@ -49,7 +51,7 @@ internal sealed partial class Engine
                 var declared = prepared.parameters.Trim().Length == 0 ? [] : ParseParameters(prepared.parameters);
                 for (var i = 0; i < parameters.Count; i++)
                     scope.Variables[parameters[i].Name.Length > 0 ? parameters[i].Name : declared[i].Name] = parameters[i].Value;
-                OpenCursor(prepared.sql, Int(2), arguments[1], arguments[4], scope, w);
+                OpenCursor(prepared.sql, Int(2), Int(3), arguments[1], arguments[4], scope, w);
                 return true;
             case "sp_cursorunprepare":
                 _prepared.Remove(Int(0));
@@ -78,7 +80,7 @@ internal sealed partial class Engine
         SqlText.Split(sql) is [var single] && Regex.IsMatch(single, @"^SELECT\b", RegexOptions.IgnoreCase);
 
     /// <summary>Opens a cursor on one SELECT; anything else runs directly (message 16954, cursor handle 0).</summary>
-    private void OpenCursor(string sql, int scrollOptions, RpcParameter cursorHandle, RpcParameter rowCount, Scope scope, TdsWriter w)
+    private void OpenCursor(string sql, int scrollOptions, int concurrencyOptions, RpcParameter cursorHandle, RpcParameter rowCount, Scope scope, TdsWriter w)
     {
         if (!IsCursorStatement(sql))
         {
@@ -101,7 +103,7 @@ internal sealed partial class Engine
         var rows = result.Rows.Select((values, i) => (rowIds?[i], values)).ToList();
 
         var handle = _databases.NextHandle();
-        _cursors[handle] = new Cursor(result.Columns, rows, table, keyset);
+        _cursors[handle] = new Cursor(result.Columns, rows, table, keyset, (concurrencyOptions & ReadOnlyConcurrency) != 0);
         var columns = WithRowStatus(result.Columns);
         w.ColMetadata(columns);
         if (table is not null)
@@ -162,7 +164,7 @@ internal sealed partial class Engine
     /// <summary>sp_cursor: update (1), delete (2) or insert (4) through the row at a position of the last fetch.</summary>
     private void Change(Cursor cursor, int operation, int rowNumber, List<RpcParameter> values)
     {
-        var table = cursor.Table ?? throw new ServerError(16929, "The cursor is READ ONLY.");
+        var table = (cursor.ReadOnly ? null : cursor.Table) ?? throw new ServerError(16929, "The cursor is READ ONLY.");
         var scope = new Scope();
         foreach (var value in values.Where(v => v.Name.Length > 0))
             scope.Variables[value.Name] = value.Value;
