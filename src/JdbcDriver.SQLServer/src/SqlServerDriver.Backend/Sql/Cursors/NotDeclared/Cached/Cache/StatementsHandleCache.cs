@@ -29,6 +29,11 @@ internal class StatementsHandleCache : IStatementsHandleCache
       if (!_handles.ContainsKey(key)) {
         return null;
       }
+
+      if (!_handlesPerLifetime.TryGetValue(query.Lifetime, out var keys) || !keys.Contains(key))
+      {
+        AddToCache(query.Lifetime, key, _handles[key]);
+      }
       
       return _handles[key].Id;
     }
@@ -79,7 +84,7 @@ internal class StatementsHandleCache : IStatementsHandleCache
 
     private void AddToCache(Lifetime lifetime, string key, StatementHandle handle)
     {
-      _handles.Add(key, handle);
+      _handles[key] = handle;
 
       if (!_handlesPerLifetime.ContainsKey(lifetime))
       {
