@@ -96,6 +96,7 @@ public class ConnectionTests(StandIn standIn) : IClassFixture<StandIn>
     public void IsolationHoldabilityAndSchema_AreSetAndRead()
     {
         var connection = standIn.Connect();
+        Assert.Equal(JdbcTransactionIsolation.ReadCommitted, connection.IsolationLevel);
 
         connection.ChangeTransactionIsolationLevel(JdbcTransactionIsolation.Serializable);
         connection.ChangeResultSetHoldability(JdbcResultSetHoldability.HoldCursorsOverCommit);

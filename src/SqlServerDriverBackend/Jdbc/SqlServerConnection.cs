@@ -492,7 +492,7 @@ internal class SqlServerConnection : IJdbcConnection
 
     internal string GetParametersDefinition(IReadOnlyList<SqlServerStatementParameter>? parameters)
     {
-        var parms = parameters != null ? parameters.ToSqlParameters() : default!;
+        var parms = parameters != null ? parameters.ToSqlParameters() : Array.Empty<SqlParameter>();
         var sqlCommand = _sqlConnection.CreateCommand();
 
         sqlCommand.Parameters.AddRange(parms);
@@ -518,7 +518,7 @@ internal class SqlServerConnection : IJdbcConnection
         Open(connectionString);
 
         Catalog = _sqlConnection.Database;
-        IsolationLevel = JdbcTransactionIsolation.RepeatableRead;
+        IsolationLevel = JdbcTransactionIsolation.ReadCommitted;
         Holdability = JdbcResultSetHoldability.CloseCursorsAtCommit;
         IsAutoCommitMode = true;
         ServerVersion = new SqlServerVersion(_sqlConnection.ServerVersion);
