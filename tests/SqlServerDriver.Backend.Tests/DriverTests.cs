@@ -30,12 +30,13 @@ public class DriverTests
         var driver = ResolveDriver();
 
         var info = driver.GetPropertyInfo("Server=127.0.0.1,1433;User ID=sa;Password=secret",
-                new Dictionary<string, string> { ["Initial Catalog"] = "sales" })
+                new Dictionary<string, string> { ["Initial Catalog"] = "sales", ["Application Name"] = "shop; east=1" })
             .ToDictionary(x => x.property.Name, x => x.value);
 
         Assert.Equal("127.0.0.1,1433", info["Data Source"]);
         Assert.Equal("sa", info["User ID"]);
         Assert.Equal("sales", info["Initial Catalog"]);
+        Assert.Equal("shop; east=1", info["Application Name"]);
         Assert.Equal("False", info["Encrypt"]);
         Assert.Equal("", info["Password"]);
     }

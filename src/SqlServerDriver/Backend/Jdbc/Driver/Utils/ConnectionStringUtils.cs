@@ -1,4 +1,5 @@
 using Microsoft.Data.SqlClient;
+using System.Data.Common;
 using System.Text;
 
 namespace SqlServerDriver.Backend.Jdbc.Driver.Utils;
@@ -17,7 +18,8 @@ internal static class ConnectionStringUtils
         {
             foreach ((string key, string? value) in properties)
             {
-                sb.Append(key).Append('=').Append(value).Append(';');
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, key, value);
+                sb.Append(';');
             }
         }
 
