@@ -11,13 +11,13 @@ internal class IndexInfoQuery : PreparedQuery
     private static readonly RdParsedStatement QueryForKatmaiOrNewer = new RdParsedStatement(
         "EXEC sp_statistics_100 ?, ?, ?, ?, ?, ?",
         new List<int> {23, 26, 29, 32, 35, 38},
-        new RdFullyQualifiedName("sp_datatype_info_100")
+        new RdFullyQualifiedName("sp_statistics_100")
     );
 
     private static readonly RdParsedStatement QueryForOldVersions = new RdParsedStatement(
         "EXEC sp_statistics ?, ?, ?, ?, ?, ?",
         new List<int> {19, 22, 25, 28, 31, 34},
-        new RdFullyQualifiedName("sp_datatype_info")
+        new RdFullyQualifiedName("sp_statistics")
     );
 
     public override string[] ColumnNames { get; } =

@@ -39,12 +39,17 @@ internal abstract class Query<TStatement, TStatementQuery>
     {
         _queryExecutionHandler?.BeforeExecution(Connection, Statement);
 
-        _resultSet = ExecuteQuery();
+        try
+        {
+            _resultSet = ExecuteQuery();
 
-        SetColumnNames(_resultSet);
-        SetColumnFilters(_resultSet);
-
-        _queryExecutionHandler?.AfterExecution(Connection, Statement);
+            SetColumnNames(_resultSet);
+            SetColumnFilters(_resultSet);
+        }
+        finally
+        {
+            _queryExecutionHandler?.AfterExecution(Connection, Statement);
+        }
 
         return _resultSet;
     }
