@@ -34,7 +34,7 @@ internal sealed partial class Engine
         switch (procedure)
         {
             case "sp_cursoropen":
-                OpenCursor(Values.ToText(arguments[1].Value!), Int(2), Int(3), arguments[0], arguments[4], scope, w);
+                OpenCursor(Values.ToText(arguments[1].Value!), arguments[2], arguments[3], arguments[0], arguments[4], scope, w);
                 return true;
             case "sp_cursorprepare":
                 var handle = _databases.NextHandle();
@@ -51,7 +51,7 @@ internal sealed partial class Engine
                 var declared = prepared.parameters.Trim().Length == 0 ? [] : ParseParameters(prepared.parameters);
                 for (var i = 0; i < parameters.Count; i++)
                     scope.Variables[parameters[i].Name.Length > 0 ? parameters[i].Name : declared[i].Name] = parameters[i].Value;
-                OpenCursor(prepared.sql, Int(2), Int(3), arguments[1], arguments[4], scope, w);
+                OpenCursor(prepared.sql, arguments[2], arguments[3], arguments[1], arguments[4], scope, w);
                 return true;
             case "sp_cursorunprepare":
                 _prepared.Remove(Int(0));
@@ -79,9 +79,14 @@ internal sealed partial class Engine
     private static bool IsCursorStatement(string sql) =>
         SqlText.Split(sql) is [var single] && Regex.IsMatch(single, @"^SELECT\b", RegexOptions.IgnoreCase);
 
-    /// <summary>Opens a cursor on one SELECT; anything else runs directly (message 16954, cursor handle 0).</summary>
-    private void OpenCursor(string sql, int scrollOptions, int concurrencyOptions, RpcParameter cursorHandle, RpcParameter rowCount, Scope scope, TdsWriter w)
+    /// <summary>
+    /// Opens a cursor on one SELECT; anything else runs directly (message 16954, cursor handle 0). The options are
+    /// answered as the cursor has them: one over no single table is read-only, and static where keyset was asked.
+    /// </summary>
+    private void OpenCursor(string sql, RpcParameter scroll, RpcParameter concurrency, RpcParameter cursorHandle, RpcParameter rowCount, Scope scope, TdsWriter w)
     {
+        var scrollOptions = Convert.ToInt32(scroll.Value);
+        var concurrencyOptions = Convert.ToInt32(concurrency.Value);
         if (!IsCursorStatement(sql))
         {
             w.Message(false, 16954, 1, 10, "Executing SQL directly; no cursor.");
@@ -111,6 +116,8 @@ internal sealed partial class Engine
         Done(scope, w, TdsWriter.CmdSelect, 0);
         cursorHandle.Value = handle;
         rowCount.Value = (scrollOptions & (KeySetDriven | Static)) != 0 ? rows.Count : -1;
+        scroll.Value = (scrollOptions & KeySetDriven) != 0 && !keyset ? scrollOptions & ~KeySetDriven | Static : scrollOptions;
+        concurrency.Value = table is null ? ReadOnlyConcurrency : concurrencyOptions;
     }
 
     private static List<Column> WithRowStatus(List<Column> columns) =>

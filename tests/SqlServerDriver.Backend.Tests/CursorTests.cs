@@ -85,6 +85,19 @@ public class CursorTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
+    public void UpdatableCursorOverAJoin_IsReportedAsTheServerOpenedIt()
+    {
+        _connection.Run($"CREATE TABLE {_table}_notes(id int PRIMARY KEY, note nvarchar(20))");
+        var sql = $"SELECT a.id, b.note FROM {_table} a JOIN {_table}_notes b ON a.id = b.id WHERE a.id > ?";
+        var prepared = _connection.Prepare(sql, JdbcResultSetType.ScrollSensitive, JdbcResultSetConcurrency.Updatable);
+        prepared.StatementParameters[0].SetValue(0, (int)SqlDbType.Int);
+        var statement = _connection.Statement(JdbcResultSetType.ScrollSensitive, JdbcResultSetConcurrency.Updatable);
+
+        foreach (var resultSet in new[] { statement.ExecuteQuery(sql.Replace("?", "0")), prepared.ExecuteQuery() })
+            Assert.Equal((JdbcResultSetType.ScrollInsensitive, JdbcResultSetConcurrency.ReadOnly), (resultSet.Type, resultSet.Concurrency));
+    }
+
+    [Fact]
     public void NonSelectThroughScrollStatement_RunsDirectly()
     {
         _connection.Run($"CREATE PROCEDURE add_{_table} AS INSERT INTO {_table} VALUES (9, 'z'); SELECT name FROM {_table} WHERE id = 9");

@@ -38,6 +38,7 @@ namespace SqlServerDriver.Backend.Sql.Commands
             {
                 ParameterName = CursorTypeParameter,
                 SqlDbType = SqlDbType.Int,
+                Direction = ParameterDirection.InputOutput,
                 Value = cursorType
             };
             AddParameter(parameter, 2);
@@ -49,6 +50,7 @@ namespace SqlServerDriver.Backend.Sql.Commands
             {
                 ParameterName = ConcurrencyParameter,
                 SqlDbType = SqlDbType.Int,
+                Direction = ParameterDirection.InputOutput,
                 Value = concurrency
             };
             AddParameter(parameter, 3);

@@ -37,6 +37,7 @@ internal class SpCursorExecuteCommand : QueryCommand
         {
             ParameterName = CursorTypeParameter,
             SqlDbType = SqlDbType.Int,
+            Direction = ParameterDirection.InputOutput,
             Value = cursorType
         };
         AddParameter(parameter, 2);
@@ -48,6 +49,7 @@ internal class SpCursorExecuteCommand : QueryCommand
         {
             ParameterName = ConcurrencyParameter,
             SqlDbType = SqlDbType.Int,
+            Direction = ParameterDirection.InputOutput,
             Value = concurrency
         };
         AddParameter(parameter, 3);
