@@ -129,6 +129,15 @@ public class StatementTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
+    public void ColumnMetadata_OfIntegerTypes_GivesTheirDigitsAndSign()
+    {
+        var columns = _connection.Statement().ExecuteQuery("SELECT cast(1 as bigint) AS a, cast(1 as int) AS b, " +
+            "cast(1 as smallint) AS c, cast(1 as tinyint) AS d").ColumnsMetadata;
+
+        Assert.Equal([20, 11, 6, 3], columns.Select(c => c.DisplaySize));
+    }
+
+    [Fact]
     public void Statement_WithOtherHoldabilityThanTheConnection_IsRefused()
     {
         var error = Assert.ThrowsAny<Exception>(() => _connection.CreateStatement(JdbcResultSetType.ForwardOnly,

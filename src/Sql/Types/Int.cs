@@ -11,6 +11,6 @@ namespace SqlServerDriver.Backend.Sql.Types
 
     public override int? GetPrecision(DbColumn metadata) => metadata.NumericPrecision;
     public override int? GetScale(DbColumn metadata) => 0;
-    public override int? GetDisplaySize(DbColumn metadata) => metadata.ColumnSize + 1;
+    public override int? GetDisplaySize(DbColumn metadata) => metadata.NumericPrecision + 1;
   }
 }
