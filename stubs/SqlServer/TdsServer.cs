@@ -36,8 +36,9 @@ public sealed class TdsServer : IDisposable
         catch (SocketException)
         {
         }
-        catch (ObjectDisposedException)
+        catch (InvalidOperationException)
         {
+            // the listener was stopped (or disposed, an ObjectDisposedException) between two accepts
         }
     }
 
