@@ -8,5 +8,5 @@ public enum SqlServerFetchType
     AbsoluteRowIndex = 16,
     RelativeRowIndex = 32,
     Refresh = 128,
-    PreviousNoadJust = 512
+    PreviousNoAdjust = 512
 }

@@ -25,9 +25,9 @@ namespace SqlServerDriver.Backend.Sql.Queries
     {
       const int maxFieldSize = 0;
       const int maxRows = 0;
-      const int queryTimeout = 100;
+      const int fetchSize = 100;
       const FetchDirection fetchDirection = FetchDirection.Forward;
-      const int fetchSize = 0;
+      const int queryTimeout = 0;
       const ExecutionMode executionMode = ExecutionMode.ExecuteSql;
 
       return connection.CreateStatement(
@@ -37,9 +37,9 @@ namespace SqlServerDriver.Backend.Sql.Queries
         connection.Holdability,
         maxFieldSize,
         maxRows,
-        queryTimeout,
+        fetchSize,
         fetchDirection,
-        fetchSize);
+        queryTimeout);
     }
   }
 }

@@ -54,10 +54,10 @@ internal class ProcedureColumnsQuery : PreparedQuery
     {
     }
 
-    public ProcedureColumnsQuery WithProcedureNamePattern(string functionNamePattern)
+    public ProcedureColumnsQuery WithProcedureNamePattern(string procedureNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(functionNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(procedureNamePattern), 12);
         return this;
     }
 

@@ -25,9 +25,9 @@ internal class StoredProceduresQuery(SqlServerConnection connection) : PreparedQ
         "PROCEDURE_TYPE",
     ];
 
-    public StoredProceduresQuery WithProcedureNamePattern(string functionNamePattern)
+    public StoredProceduresQuery WithProcedureNamePattern(string procedureNamePattern)
     {
-        Statement.GetParameter(0).SetValue(functionNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(procedureNamePattern.Escape(), 12);
         return this;
     }
 

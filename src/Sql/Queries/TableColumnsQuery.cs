@@ -18,9 +18,9 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
         (4, DataTypeColumnValueFilter.Instance),
     ];
 
-    public TableColumnsQuery WithTableNamePattern(string functionNamePattern)
+    public TableColumnsQuery WithTableNamePattern(string tableNamePattern)
     {
-        Statement.GetParameter(0).SetValue(functionNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), 12);
         return this;
     }
 

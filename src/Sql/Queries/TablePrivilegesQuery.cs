@@ -24,9 +24,9 @@ internal class TablePrivilegesQuery(SqlServerConnection connection) : PreparedQu
         "IS_GRANTABLE",
     ];
 
-    public TablePrivilegesQuery WithTableNamePattern(string functionNamePattern)
+    public TablePrivilegesQuery WithTableNamePattern(string tableNamePattern)
     {
-        Statement.GetParameter(0).SetValue(functionNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), 12);
         return this;
     }
 

@@ -42,9 +42,9 @@ internal class UpdateOperationResultReader : StatementExecutionResultReader
     {
         do
         {
-            var temp = _currentStatement;
+            var previousStatement = _currentStatement;
             _currentStatement = NextResult();
-            if (temp is null && _currentStatement is IResultSet)
+            if (previousStatement is null && _currentStatement is IResultSet)
                 throw ExpectedExceptionFactory.ResultSetReceived("Update");
 
             switch (_currentStatement)

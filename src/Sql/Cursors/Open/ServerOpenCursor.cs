@@ -142,7 +142,7 @@ internal class ServerOpenCursor : OpenCursor
     public override void Previous(IRowsReceiver rowsReceiver, int numberOfRowsToFetch,
         ResultSetRowMetadata metadata, CancellationToken cancellationToken)
     {
-        DoFetch(rowsReceiver, SqlServerFetchType.PreviousNoadJust, 0, numberOfRowsToFetch, metadata,
+        DoFetch(rowsReceiver, SqlServerFetchType.PreviousNoAdjust, 0, numberOfRowsToFetch, metadata,
             cancellationToken);
     }
 
@@ -200,8 +200,8 @@ internal class ServerOpenCursor : OpenCursor
         }
 
         JdbcDriver.Backend.Contracts.Models.RdResultSetRowStatus status = JdbcDriver.Backend.Contracts.Models.RdResultSetRowStatus.InsertedOrOriginal;
-        int val = reader.GetValue<int>(metadata.Count);
-        if (val == 2)
+        int rowStat = reader.GetValue<int>(metadata.Count);
+        if (rowStat == 2)
         {
             status = JdbcDriver.Backend.Contracts.Models.RdResultSetRowStatus.NotModified;
         }
