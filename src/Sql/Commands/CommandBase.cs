@@ -74,8 +74,7 @@ internal abstract class CommandBase<T> : ICommand<T>
     protected object ReadOutParameter(string parameterName)
     {
         Drain();
-        var parameterValue = _sqlCommand.Parameters[parameterName].Value;
-        return parameterValue;
+        return _sqlCommand.Parameters[parameterName].Value;
     }
     
     public abstract void Drain();

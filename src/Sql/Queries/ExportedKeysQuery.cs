@@ -9,9 +9,9 @@ internal class ExportedKeysQuery : ForeignKeysQuery
     public ExportedKeysQuery(SqlServerConnection connection)
         : base(connection, 2)
     {
-        Statement.GetParameter(3).SetValue((string) null, 12);
-        Statement.GetParameter(4).SetValue((string) null, 12);
-        Statement.GetParameter(5).SetValue((string) null, 12);
+        Statement.GetParameter(3).SetValue(null, 12);
+        Statement.GetParameter(4).SetValue(null, 12);
+        Statement.GetParameter(5).SetValue(null, 12);
     }
 
     public ExportedKeysQuery WithParentTableName(string parentTableName)

@@ -9,9 +9,9 @@ internal class ImportedKeysQuery : ForeignKeysQuery
     public ImportedKeysQuery(SqlServerConnection connection)
         : base(connection, 5)
     {
-        Statement.GetParameter(0).SetValue((string) null, 12);
-        Statement.GetParameter(1).SetValue((string) null, 12);
-        Statement.GetParameter(2).SetValue((string) null, 12);
+        Statement.GetParameter(0).SetValue(null, 12);
+        Statement.GetParameter(1).SetValue(null, 12);
+        Statement.GetParameter(2).SetValue(null, 12);
     }
 
     public ImportedKeysQuery WithForeignTableName(string foreignTableName)

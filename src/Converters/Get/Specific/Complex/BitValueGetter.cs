@@ -43,7 +43,7 @@ internal class BitValueGetter : ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (bool?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(bool), typeof(SqlBoolean));

@@ -44,7 +44,7 @@ internal class FloatValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (double?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(double), typeof(SqlDouble));

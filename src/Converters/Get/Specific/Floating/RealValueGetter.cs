@@ -44,7 +44,7 @@ internal class RealValueGetter : ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (float?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(float), typeof(SqlSingle));

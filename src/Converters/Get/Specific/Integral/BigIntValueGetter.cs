@@ -44,7 +44,7 @@ internal class BigIntValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (long?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(long), typeof(SqlInt64));

@@ -44,7 +44,7 @@ internal class IntValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (int?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(SqlInt32), typeof(int));

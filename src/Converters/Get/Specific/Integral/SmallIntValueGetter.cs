@@ -44,7 +44,7 @@ internal class SmallIntValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (short?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(short), typeof(SqlInt16));

@@ -44,7 +44,7 @@ internal class DateTimeValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (DateTime?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(SqlDateTime), typeof(DateTime));

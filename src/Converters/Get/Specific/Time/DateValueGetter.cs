@@ -48,7 +48,7 @@ internal class DateValueGetter: ISpecificValueGetter
     {
         if (TryGet(value, out var result))
         {
-            return (Date?) result;
+            return result;
         }
 
         throw InvalidSqlValueReadException.OfTypes(value.GetType(), typeof(SqlDateTime), typeof(DateTime));

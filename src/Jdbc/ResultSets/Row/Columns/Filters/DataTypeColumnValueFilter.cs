@@ -16,10 +16,10 @@ internal class DataTypeColumnValueFilter : IColumnValueFilter
 
     public object Convert(object val) => val switch
     {
-        byte val1 => (byte)(int)Replace((OdbcType)val1),
-        short val1 => (short)(int)Replace((OdbcType)val1),
-        int val1 => (int)Replace((OdbcType)val1),
-        long val1 => (long)(int)Replace((OdbcType)(int)val1),
+        byte dataType => (byte)Replace((OdbcType)dataType),
+        short dataType => (short)Replace((OdbcType)dataType),
+        int dataType => (int)Replace((OdbcType)dataType),
+        long dataType => (long)Replace((OdbcType)dataType),
         _ => val
     };
 
