@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Jdbc.ResultSets.Row.Columns.Filters;
@@ -46,44 +47,44 @@ namespace SqlServerDriver.Backend.Sql.Queries
 
     public BestRowIdentifierQuery WithTable(string table)
     {
-      Statement.GetParameter(0).SetValue(table.Escape(), 12);
+      Statement.GetParameter(0).SetValue(table.Escape(), (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithSchema(string schema)
     {
-      Statement.GetParameter(1).SetValue(schema, 12);
+      Statement.GetParameter(1).SetValue(schema, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithCatalog(string catalog)
     {
-      Statement.GetParameter(2).SetValue(catalog, 12);
+      Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithColumnType(string columnType)
     {
-      Statement.GetParameter(3).SetValue(columnType, 12);
+      Statement.GetParameter(3).SetValue(columnType, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithScope(int scope)
     {
       Statement.GetParameter(4).SetValue(scope == BestRowTemporary ? "C" /*odbc.SQLSPECIALCOLUMNS_SCOPE_CURROW*/
-        : "T" /*odbc.SQLSPECIALCOLUMNS_SCOPE_TRANSACTION*/, 12);
+        : "T" /*odbc.SQLSPECIALCOLUMNS_SCOPE_TRANSACTION*/, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithNullability(bool isNullable)
     {
-      Statement.GetParameter(5).SetValue(isNullable ? "U" : "O", 12);
+      Statement.GetParameter(5).SetValue(isNullable ? "U" : "O", (int)SqlDbType.NVarChar);
       return this;
     }
 
     public BestRowIdentifierQuery WithOdbcVersion(string version)
     {
-      Statement.GetParameter(6).SetValue(version, 12);
+      Statement.GetParameter(6).SetValue(version, (int)SqlDbType.NVarChar);
       return this;
     }
 

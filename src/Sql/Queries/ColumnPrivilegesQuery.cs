@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Utils;
@@ -31,25 +32,25 @@ namespace SqlServerDriver.Backend.Sql.Queries
 
     public ColumnPrivilegesQuery WithTable(string table)
     {
-      Statement.GetParameter(0).SetValue(table, 12);
+      Statement.GetParameter(0).SetValue(table, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public ColumnPrivilegesQuery WithSchema(string schema)
     {
-      Statement.GetParameter(1).SetValue(schema, 12);
+      Statement.GetParameter(1).SetValue(schema, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public ColumnPrivilegesQuery WithCatalog(string catalog)
     {
-      Statement.GetParameter(2).SetValue(catalog, 12);
+      Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public ColumnPrivilegesQuery WithColumnPattern(string columnPattern)
     {
-      Statement.GetParameter(3).SetValue(columnPattern.Escape(), 12);
+      Statement.GetParameter(3).SetValue(columnPattern.Escape(), (int)SqlDbType.NVarChar);
       return this;
     }
   }

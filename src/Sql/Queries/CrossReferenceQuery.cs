@@ -1,3 +1,4 @@
+using System.Data;
 using SqlServerDriver.Backend.Jdbc;
 
 namespace SqlServerDriver.Backend.Sql.Queries
@@ -10,37 +11,37 @@ namespace SqlServerDriver.Backend.Sql.Queries
 
     public CrossReferenceQuery WithParentTableName(string parentTableName)
     {
-      Statement.GetParameter(0).SetValue(parentTableName, 12);
+      Statement.GetParameter(0).SetValue(parentTableName, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public CrossReferenceQuery WithParentSchemaName(string parentSchemaName)
     {
-      Statement.GetParameter(1).SetValue(parentSchemaName, 12);
+      Statement.GetParameter(1).SetValue(parentSchemaName, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public CrossReferenceQuery WithParentCatalogName(string parentCatalogName)
     {
-      Statement.GetParameter(2).SetValue(parentCatalogName, 12);
+      Statement.GetParameter(2).SetValue(parentCatalogName, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public CrossReferenceQuery WithForeignTableName(string foreignTableName)
     {
-      Statement.GetParameter(3).SetValue(foreignTableName, 12);
+      Statement.GetParameter(3).SetValue(foreignTableName, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public CrossReferenceQuery WithForeignSchemaName(string foreignSchemaName)
     {
-      Statement.GetParameter(4).SetValue(foreignSchemaName, 12);
+      Statement.GetParameter(4).SetValue(foreignSchemaName, (int)SqlDbType.NVarChar);
       return this;
     }
 
     public CrossReferenceQuery WithForeignCatalogName(string foreignCatalogName)
     {
-      Statement.GetParameter(5).SetValue(foreignCatalogName, 12);
+      Statement.GetParameter(5).SetValue(foreignCatalogName, (int)SqlDbType.NVarChar);
       return this;
     }
   }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -57,33 +58,33 @@ internal class FunctionColumnsQuery : PreparedQuery
     public FunctionColumnsQuery WithFunctionNamePattern(string functionNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(functionNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(functionNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionColumnsQuery WithSchemaPattern(string schemaPattern)
     {
         Statement.GetParameter(1)
-            .SetValue(SqlStringUtils.Escape(schemaPattern), 12);
+            .SetValue(SqlStringUtils.Escape(schemaPattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionColumnsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionColumnsQuery WithColumnNamePattern(string columnNamePattern)
     {
         Statement.GetParameter(3)
-            .SetValue(SqlStringUtils.Escape(columnNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(columnNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionColumnsQuery WithOdbcVersion(string version)
     {
-        Statement.GetParameter(4).SetValue(version, 12);
+        Statement.GetParameter(4).SetValue(version, (int)SqlDbType.NVarChar);
         return this;
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -31,20 +32,20 @@ internal class FunctionsQuery : PreparedQuery
     public FunctionsQuery WithFunctionNamePattern(string functionNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(functionNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(functionNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionsQuery WithSchemaPattern(string schemaPattern)
     {
         Statement.GetParameter(1)
-            .SetValue(SqlStringUtils.Escape(schemaPattern), 12);
+            .SetValue(SqlStringUtils.Escape(schemaPattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public FunctionsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -44,38 +45,38 @@ internal class IndexInfoQuery : PreparedQuery
 
     public IndexInfoQuery WithTable(string table)
     {
-        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), 12);
+        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public IndexInfoQuery WithSchema(string schema)
     {
-        Statement.GetParameter(1).SetValue(schema, 12);
+        Statement.GetParameter(1).SetValue(schema, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public IndexInfoQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public IndexInfoQuery WithIndexNamePattern(string indexNamePattern)
     {
         Statement.GetParameter(3)
-            .SetValue(SqlStringUtils.Escape(indexNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(indexNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public IndexInfoQuery WithUniqueness(bool isUnique)
     {
-        Statement.GetParameter(4).SetValue(isUnique ? "Y" : "N", 12);
+        Statement.GetParameter(4).SetValue(isUnique ? "Y" : "N", (int)SqlDbType.NVarChar);
         return this;
     }
 
     public IndexInfoQuery WithApproximation(bool approximate)
     {
-        Statement.GetParameter(5).SetValue(approximate ? "Q" : "E", 12);
+        Statement.GetParameter(5).SetValue(approximate ? "Q" : "E", (int)SqlDbType.NVarChar);
         return this;
     }
 

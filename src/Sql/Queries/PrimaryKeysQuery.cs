@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -28,19 +29,19 @@ internal class PrimaryKeysQuery : PreparedQuery
 
     public PrimaryKeysQuery WithTable(string table)
     {
-        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), 12);
+        Statement.GetParameter(0).SetValue(SqlStringUtils.Escape(table), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public PrimaryKeysQuery WithSchema(string schema)
     {
-        Statement.GetParameter(1).SetValue(SqlStringUtils.Escape(schema), 12);
+        Statement.GetParameter(1).SetValue(SqlStringUtils.Escape(schema), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public PrimaryKeysQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 }

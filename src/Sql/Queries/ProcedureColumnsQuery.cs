@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -57,33 +58,33 @@ internal class ProcedureColumnsQuery : PreparedQuery
     public ProcedureColumnsQuery WithProcedureNamePattern(string procedureNamePattern)
     {
         Statement.GetParameter(0)
-            .SetValue(SqlStringUtils.Escape(procedureNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(procedureNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public ProcedureColumnsQuery WithSchemaPattern(string schemaPattern)
     {
         Statement.GetParameter(1)
-            .SetValue(SqlStringUtils.Escape(schemaPattern), 12);
+            .SetValue(SqlStringUtils.Escape(schemaPattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public ProcedureColumnsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public ProcedureColumnsQuery WithColumnNamePattern(string columnNamePattern)
     {
         Statement.GetParameter(3)
-            .SetValue(SqlStringUtils.Escape(columnNamePattern), 12);
+            .SetValue(SqlStringUtils.Escape(columnNamePattern), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public ProcedureColumnsQuery WithOdbcVersion(string version)
     {
-        Statement.GetParameter(4).SetValue(version, 12);
+        Statement.GetParameter(4).SetValue(version, (int)SqlDbType.NVarChar);
         return this;
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Enums;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Exceptions.Utils;
@@ -24,7 +25,7 @@ internal class StatementParametersQuery : PreparedQuery
 
     public StatementParametersQuery WithSql(string sql)
     {
-        Statement.GetParameter(0).SetValue(sql, 12);
+        Statement.GetParameter(0).SetValue(sql, (int)SqlDbType.NVarChar);
         return this;
     }
 

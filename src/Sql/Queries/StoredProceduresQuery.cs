@@ -1,3 +1,4 @@
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Utils;
@@ -27,19 +28,19 @@ internal class StoredProceduresQuery(SqlServerConnection connection) : PreparedQ
 
     public StoredProceduresQuery WithProcedureNamePattern(string procedureNamePattern)
     {
-        Statement.GetParameter(0).SetValue(procedureNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(procedureNamePattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public StoredProceduresQuery WithSchemaPattern(string schemaPattern)
     {
-        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), 12);
+        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public StoredProceduresQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Jdbc.ResultSets.Row.Columns.Filters;
@@ -20,25 +21,25 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
 
     public TableColumnsQuery WithTableNamePattern(string tableNamePattern)
     {
-        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TableColumnsQuery WithSchemaPattern(string schemaPattern)
     {
-        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), 12);
+        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TableColumnsQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TableColumnsQuery WithColumnNamePattern(string columnNamePattern)
     {
-        Statement.GetParameter(3).SetValue(columnNamePattern.Escape(), 12);
+        Statement.GetParameter(3).SetValue(columnNamePattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
@@ -46,7 +47,7 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
     {
         if (Connection.ServerVersion.IsKatmaiOrNewer())
         {
-            Statement.GetParameter(4).SetValue(showSparseColumns ? "2" : "0", 12);
+            Statement.GetParameter(4).SetValue(showSparseColumns ? "2" : "0", (int)SqlDbType.NVarChar);
         }
 
         return this;
@@ -55,7 +56,7 @@ internal class TableColumnsQuery(SqlServerConnection connection) : PreparedQuery
     public TableColumnsQuery WithOdbcVersion(string version)
     {
         var idx = Connection.ServerVersion.IsKatmaiOrNewer() ? 5 : 4;
-        Statement.GetParameter(idx).SetValue(version, 12);
+        Statement.GetParameter(idx).SetValue(version, (int)SqlDbType.NVarChar);
         return this;
     }
 

@@ -1,3 +1,4 @@
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Utils;
@@ -26,19 +27,19 @@ internal class TablePrivilegesQuery(SqlServerConnection connection) : PreparedQu
 
     public TablePrivilegesQuery WithTableNamePattern(string tableNamePattern)
     {
-        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), 12);
+        Statement.GetParameter(0).SetValue(tableNamePattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TablePrivilegesQuery WithSchemaPattern(string schemaPattern)
     {
-        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), 12);
+        Statement.GetParameter(1).SetValue(schemaPattern.Escape(), (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TablePrivilegesQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 using System.Text;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
@@ -24,19 +25,19 @@ internal class TablesQuery(SqlServerConnection connection) : PreparedQuery(conne
 
     public TablesQuery WithTablePattern(string tablePattern)
     {
-        Statement.GetParameter(0).SetValue(tablePattern, 12);
+        Statement.GetParameter(0).SetValue(tablePattern, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TablesQuery WithSchemaPattern(string schemaPattern)
     {
-        Statement.GetParameter(1).SetValue(schemaPattern, 12);
+        Statement.GetParameter(1).SetValue(schemaPattern, (int)SqlDbType.NVarChar);
         return this;
     }
 
     public TablesQuery WithCatalog(string catalog)
     {
-        Statement.GetParameter(2).SetValue(catalog, 12);
+        Statement.GetParameter(2).SetValue(catalog, (int)SqlDbType.NVarChar);
         return this;
     }
 
@@ -59,7 +60,7 @@ internal class TablesQuery(SqlServerConnection connection) : PreparedQuery(conne
             typesBuilder.Append('\'');
         }
 
-        Statement.GetParameter(3).SetValue(typesBuilder?.ToString(), 12);
+        Statement.GetParameter(3).SetValue(typesBuilder?.ToString(), (int)SqlDbType.NVarChar);
         return this;
     }
 }

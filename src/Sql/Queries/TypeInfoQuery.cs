@@ -1,3 +1,4 @@
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 using SqlServerDriver.Backend.Jdbc.ResultSets.Row.Columns.Filters;
@@ -49,7 +50,7 @@ internal class TypeInfoQuery(SqlServerConnection connection) : PreparedQuery(con
 
     public TypeInfoQuery WithOdbcVersion(string version)
     {
-        Statement.GetParameter(0).SetValue(version, 12);
+        Statement.GetParameter(0).SetValue(version, (int)SqlDbType.NVarChar);
         return this;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using JdbcDriver.Backend.Contracts.Models;
 using SqlServerDriver.Backend.Jdbc;
 
@@ -17,7 +18,7 @@ internal class UdtInfoQuery(SqlServerConnection connection) : PreparedQuery(conn
 
     public UdtInfoQuery WithUdtName(string udtName)
     {
-        Statement.GetParameter(0).SetValue(udtName, 12);
+        Statement.GetParameter(0).SetValue(udtName, (int)SqlDbType.NVarChar);
         return this;
     }
 }
