@@ -4,7 +4,7 @@ namespace SqlServerDriver.Backend.Jdbc.ResultSets.Row.Metadata;
 
 internal class ClientResultSetRowMetadata : ResultSetRowMetadata
 {
-    public ClientResultSetRowMetadata(IEnumerable<DbColumn> DbColumns) : base(DbColumns, ShouldAcceptColumn)
+    public ClientResultSetRowMetadata(IEnumerable<DbColumn> dbColumns) : base(dbColumns, ShouldAcceptColumn)
     {
     }
 
