@@ -149,13 +149,16 @@ public class StatementTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
-    public void ExecuteUpdate_OfASelect_FailsAsResultSetReceived()
+    public void ExecuteUpdateOfASelectAndExecuteQueryOfAnUpdate_FailAsTheWrongKindOfResult()
     {
+        var table = Table("id int");
         var statement = _connection.Statement();
 
-        var error = Assert.Throws<ExpectedException>(() => statement.ExecuteUpdate("SELECT 1"));
+        var update = Assert.Throws<ExpectedException>(() => statement.ExecuteUpdate("SELECT 1"));
+        var query = Assert.Throws<ExpectedException>(() => statement.ExecuteQuery($"INSERT INTO {table} VALUES (1)"));
 
-        Assert.Contains("Update", error.Message);
+        Assert.Equal("Result Set was created from Update operation", update.Message);
+        Assert.Equal("No Result Set was created from Query operation", query.Message);
     }
 
     [Fact]

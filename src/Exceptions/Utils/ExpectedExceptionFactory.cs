@@ -32,6 +32,10 @@ public static class ExpectedExceptionFactory
     {
         return new ExpectedException("Result Set was created from " + operation + " operation");
     }
+    public static ExpectedException ResultSetNotReceived(string operation)
+    {
+        return new ExpectedException("No Result Set was created from " + operation + " operation");
+    }
     public static ExpectedException ColumnNotFound(string columnName)
     {
         return new ExpectedException("Column with name = " + columnName + " was not found");

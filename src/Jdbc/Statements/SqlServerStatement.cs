@@ -158,7 +158,7 @@ internal abstract class SqlServerStatement<TQuery> : ISqlServerStatement where T
         ApplyFieldSize();
 
         DoExecution(query).MoveNext();
-        return GetResultSet()!;
+        return GetResultSet() ?? throw ExpectedExceptionFactory.ResultSetNotReceived("Query");
     }
 
     protected int ExecuteUpdate(TQuery query)
