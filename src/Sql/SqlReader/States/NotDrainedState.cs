@@ -30,7 +30,16 @@ namespace SqlServerDriver.Backend.Sql.SqlReader.States
       sqlCommand.StatementCompleted += OnStatementCompleted;
       _connectionListener = new SqlConnectionEventListener(sqlCommand.Connection);
       _connectionListener.SubscribeOnInfo(OnInfoReceived);
-      _reader = ExecuteCommand(sqlCommand);
+      try
+      {
+        _reader = ExecuteCommand(sqlCommand);
+      }
+      catch
+      {
+        _connectionListener.Dispose();
+        sqlCommand.StatementCompleted -= OnStatementCompleted;
+        throw;
+      }
     }
 
     public bool IsClosed => _reader.IsClosed;
