@@ -83,5 +83,6 @@ internal abstract class Query<TStatement, TStatementQuery>
     public void Dispose()
     {
         _resultSet?.Close();
+        Statement.Close();
     }
 }
