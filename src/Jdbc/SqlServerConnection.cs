@@ -90,7 +90,8 @@ internal class SqlServerConnection : IJdbcConnection
         else
             command = CreateEnableAutoCommitCommand();
 
-        command.Execute();
+        using (command)
+            command.Execute();
         IsAutoCommitMode = autoCommit;
     }
 
@@ -162,7 +163,9 @@ internal class SqlServerConnection : IJdbcConnection
 
     public void SetSavepoint(string name)
     {
-        CreateSetSavepointCommand(name).Execute();
+        using var command = CreateSetSavepointCommand(name);
+
+        command.Execute();
     }
 
     public string GetSchema()
@@ -493,7 +496,7 @@ internal class SqlServerConnection : IJdbcConnection
     internal string GetParametersDefinition(IReadOnlyList<SqlServerStatementParameter>? parameters)
     {
         var parms = parameters != null ? parameters.ToSqlParameters() : Array.Empty<SqlParameter>();
-        var sqlCommand = _sqlConnection.CreateCommand();
+        using var sqlCommand = _sqlConnection.CreateCommand();
 
         sqlCommand.Parameters.AddRange(parms);
         var parametersDefinition = sqlCommand.BuildParamList();
